@@ -11,7 +11,7 @@ namespace Telrino.Data
     /// or 0. The delete methods, GetProjects and GetProjectPDEDatabaseIDs have no catch, so their
     /// exceptions reach the caller.
     /// </summary>
-    public class Database : DatabaseCore
+    public partial class Database : DatabaseCore
     {
         /// <summary>
         /// Call GetRelatedComponents Stored Procedure

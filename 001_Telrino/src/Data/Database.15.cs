@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Telrino.Classes;
 using Telrino.Classes.Logger;
-using Telrino.Classes.Paging;
 
 namespace Telrino.Data
 {
@@ -13,7 +12,7 @@ namespace Telrino.Data
     /// cannot tell "nothing found" from "call failed" by the result alone. Methods without a try
     /// block let exceptions reach the caller.
     /// </summary>
-    public class Database : DatabaseCore
+    public partial class Database : DatabaseCore
     {
 
         #region Deployment

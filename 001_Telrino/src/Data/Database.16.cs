@@ -15,7 +15,7 @@ namespace Telrino.Data
     /// log any exception and return a sentinel (false, 0, -1 or null), so callers must check the
     /// return value rather than rely on exceptions.
     /// </summary>
-    public class Database : DatabaseCore
+    public partial class Database : DatabaseCore
     {
         #region Picture CRUD
 

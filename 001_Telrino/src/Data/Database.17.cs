@@ -15,7 +15,7 @@ namespace Telrino.Data
     /// <summary>
     /// Database interaction class.
     /// </summary>
-    public class Database : DatabaseCore
+    public partial class Database : DatabaseCore
     {
 
         /// <summary>

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
-using Shared.EntLib.Data;
-using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Net.NetworkInformation;
 using System.IO;
 
@@ -13,7 +11,7 @@ namespace Telrino.Data
     /// <summary>
     /// Data access methods
     /// </summary>
-    public partial class Database : global::Database.Common.DatabaseCore
+    public partial class Database : DatabaseCore
     {
         #region Group Security
         /// <summary>

@@ -27,7 +27,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("CanDoEEIFiling", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -177,7 +177,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("AddCustomer", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
                 
@@ -250,7 +250,7 @@ namespace Telrino.Data
                 SqlConnection conn = null;
                 try
                 {
-                    conn = new SqlConnection(Database.ConnectionString);
+                    conn = new SqlConnection(ConnectionString);
                     SqlCommand cmd = new SqlCommand("PackItemIsInOrder", conn);
                     cmd.CommandType = CommandType.StoredProcedure;
 
@@ -297,7 +297,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("AssignPackItemToChildOrdersPickLists", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -387,7 +387,7 @@ namespace Telrino.Data
                     SqlConnection conn = null;
                     try
                     {
-                        conn = new SqlConnection(Database.ConnectionString);
+                        conn = new SqlConnection(ConnectionString);
                         SqlCommand cmd = new SqlCommand("GetCarrierIDByBoLNumber", conn);
                         cmd.CommandType = CommandType.StoredProcedure;
 
@@ -480,7 +480,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("SetShipmentEoD", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@ShipmentID", shipmentID);
@@ -510,7 +510,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("SetPackageReferenceByShipmentID", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -647,7 +647,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("SetPackItemClosed", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -720,7 +720,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("AddOrderPickList", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -790,7 +790,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("AddOrder", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -872,7 +872,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("AddOrderCustomer", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -911,7 +911,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("AddPickList", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -955,7 +955,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("DeleteOrder", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 
@@ -987,7 +987,7 @@ namespace Telrino.Data
             SqlConnection conn = null;
             try
             {
-                conn = new SqlConnection(Database.ConnectionString);
+                conn = new SqlConnection(ConnectionString);
                 SqlCommand cmd = new SqlCommand("DeletePickList", conn);
                 cmd.CommandType = CommandType.StoredProcedure;
 

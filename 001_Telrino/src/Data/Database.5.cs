@@ -7,14 +7,13 @@ namespace Telrino.Data
 	using System.Data.SqlClient;
 	using System.Data.SqlTypes;
 	using System.Collections.Specialized;
-	using Telrino.FrameworkComponents;
 	using Telrino.Classes.Logger;
 
 	/// <summary>
 	/// Order service database object, derived from DatabaseCore, which wraps the stored procedure calls
 	/// used by the order service library.
 	/// </summary>
-	public class Database : DatabaseCore
+	public partial class Database : DatabaseCore
 	{
 		#region Methods
 		/// <summary>

@@ -7,8 +7,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web;
 
-using Brokerage.Utilities.Data;
-using Brokerage.Shared.Consolidations.Classes;
 using Telrino.Common;
 using Telrino.Classes.Logger;
 using TelrinoLog = Telrino.Classes.Logger.TelrinoLog;
@@ -17,7 +15,7 @@ using TelrinoLog = Telrino.Classes.Logger.TelrinoLog;
 
 namespace Telrino.Data
 {
-    public partial class Database : Brokerage.Utilities.Data.DatabaseCore
+    public partial class Database : DatabaseCore
     {
         #region Shipment Actions
 

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 
 namespace Telrino.Data
 {
-	public class Database : DatabaseCore
+	public partial class Database : DatabaseCore
 	{
 		#region Public Methods :: Get Methods (Shipment Processing)
 

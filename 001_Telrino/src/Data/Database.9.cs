@@ -11,7 +11,7 @@ namespace Telrino.Data
 	/// Each read logs its own exceptions and returns a default (0, null, empty string or false)
 	/// instead of throwing, except where noted.
 	/// </summary>
-	public class Database : DatabaseCore
+	public partial class Database : DatabaseCore
 	{
 		/// <summary>
 		/// Get the internal carrierID using the package reference

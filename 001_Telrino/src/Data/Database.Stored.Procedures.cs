@@ -3,22 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Data.SqlClient;
-using Telrino.ComServices;
-using Telrino.Classes.Enums;
-using LegalSubTypeID = Telrino.ComServices.LegalSubTypeIdType;
-using Telrino.Sci;
-using Telrino.Sci.ContractPricing;
-using Telrino.Sci.EcommerceOrder;
-using Telrino.Sci.Enums;
-using Telrino.Sci.Warehouse;
-using Telrino.Sci.Payment;
-using Telrino.Sci.WarehouseBilling;
-using Telrino.Sci.TransportationDispatch;
-using Telrino.Sci.SalesManagement;
-using Telrino.Sci.ItemManagement;
 using Telrino.Classes.Logger;
-using Telrino.Data.Utility;
-using Telrino.Data.MethodCaching;
 
 namespace Telrino.Data
 {

@@ -12,11 +12,8 @@ namespace Telrino.Data
     using System.Web.Caching;
     using System.Xml;
     using Telrino.Classes;
-    using Telrino.Classes.Extensions;
     using Telrino.Classes.Logger;
     using Telrino.Configuration;
-    using Telrino.Security;
-    using Telrino.Utility;
 
     #endregion
 
@@ -84,7 +81,7 @@ namespace Telrino.Data
                     // The query runs through ExecuteCmdAndReturnDataSet. Every failure is
                     // swallowed, so a caller sees null both when the server is unreachable and
                     // when no version row exists.
-                    DataSet dataSet = ExecuteCmdAndReturnDataSet("GetServer");
+                    DataSet dataSet = ExecuteCmdAndReturnDataSet("GetServer", null);
 
                     // A null version is returned unless the first table has a row and a
                     // DatabaseVersion column.

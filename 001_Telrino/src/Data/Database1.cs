@@ -7,9 +7,7 @@ using System.Data.SqlClient;
 using System.Collections;
 
 using Telrino.Classes;
-using Telrino.Classes.Country;
 using Telrino.Classes.Logger;
-using Telrino.Classes.TrackingResults;
 
 namespace Telrino.Data
 {

@@ -129,8 +129,8 @@ namespace UPS_API_URL_Change_July_2016
             {
                 Console.WriteLine();
                 Console.WriteLine(string.Format("{0}", db.ConnectionString));
-                bSuccessfulUpdate = SetSetting(db, SettingType.UpsLiveUri, Constants.UpsUriLive);
-                bSuccessfulUpdate = bSuccessfulUpdate & SetSetting(db, SettingType.UpsLiveLandedCostUri, Constants.UpsLandedCostUriLive);
+                bSuccessfulUpdate = SetSetting(db, SettingType.UpsUriLive, Constants.UpsUriLive);
+                bSuccessfulUpdate = bSuccessfulUpdate & SetSetting(db, SettingType.UpsLandedCostUriLive, Constants.UpsLandedCostUriLive);
                 // The & operator runs all three updates even when an earlier one fails.
                 bSuccessfulUpdate = bSuccessfulUpdate & ExecuteSQL(Constants.UpdateCarrierFunctionsSQL, db.ConnectionString);
             }

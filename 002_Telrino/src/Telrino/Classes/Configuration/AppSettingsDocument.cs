@@ -89,7 +89,7 @@ namespace Telrino.Classes.Configuration
                 // replaced by its decrypted XML, so later XPath reads and writes see plain keys.
                 if (_isProtected)
                 {
-                    Configuration config = OpenConfigurationFile(_filePath);
+                    System.Configuration.Configuration config = OpenConfigurationFile(_filePath);
                     XmlNode configNode = _doc.SelectSingleNode("configuration");
                     UnProtectSection(config, configNode, "appSettings");
                 }
@@ -362,7 +362,7 @@ namespace Telrino.Classes.Configuration
         /// <returns>True if the section is encrypted, false otherwise.</returns>
         private bool IsSectionProtected(string sectionName)
         {
-            Configuration config = OpenConfigurationFile(this._filePath);
+            System.Configuration.Configuration config = OpenConfigurationFile(this._filePath);
         
             ConfigurationSection section = config.GetSection(sectionName);
 
@@ -381,7 +381,7 @@ namespace Telrino.Classes.Configuration
         /// <summary>
         /// Opens a configuration file using standard user level.
         /// </summary>
-        private static Configuration OpenConfigurationFile(string configFilePath)
+        private static System.Configuration.Configuration OpenConfigurationFile(string configFilePath)
         {
             ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
             fileMap.ExeConfigFilename = configFilePath;
@@ -393,7 +393,7 @@ namespace Telrino.Classes.Configuration
         /// <summary>
         /// Encrypts a specified section within an opened configuration file.
         /// </summary>
-        private static void ProtectSection(Configuration config, string sectionName)
+        private static void ProtectSection(System.Configuration.Configuration config, string sectionName)
         {
             ConfigurationSection section = config.GetSection(sectionName);
 
@@ -409,7 +409,7 @@ namespace Telrino.Classes.Configuration
         /// <summary>
         /// Decrypts a specified section within the supplied configuration.
         /// </summary>
-        private void UnProtectSection(Configuration config, XmlNode configurationNode, string sectionName)
+        private void UnProtectSection(System.Configuration.Configuration config, XmlNode configurationNode, string sectionName)
         {
             ConfigurationSection appSettingSection = config.GetSection("appSettings");
             appSettingSection.SectionInformation.GetRawXml();
