@@ -1,0 +1,2 @@
+-- SQL Server stand-in: one setting by @ID.
+SELECT * FROM [Settings] WHERE ID = @ID;
