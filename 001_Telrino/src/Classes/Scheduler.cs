@@ -124,7 +124,8 @@ namespace Telrino.Classes {
 
                     DateTime currentDt = DateTime.Now;
                     // .Value throws when NextRun is null, e.g. when the interval is Never. The
-                    // catch below then logs the error and falls back to the normal sleep.
+                    // catch below then clears nextTaskToRun, logs the error and falls back to the
+                    // normal sleep.
                     DateTime runDt = nextTaskToRun.NextRun.Value;
                     TimeSpan ts = runDt - currentDt;
 
@@ -146,6 +147,7 @@ namespace Telrino.Classes {
 
             }
             catch (Exception exLoop) {
+                nextTaskToRun = null;
                 TelrinoLog.WriteException(exLoop);
             }
             // Reached when there are no schedules, the time has passed, or an error occurred. It
