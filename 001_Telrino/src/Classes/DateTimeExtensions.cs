@@ -143,7 +143,7 @@ namespace Telrino.Classes
             // On or after day D the target moves to next month; e.g. the 20th with D 15 gives the
             // 15th of next month. D above the target month's length spills into the following
             // month.
-            return (current.Day >= D ? current.AddMonths(1) : current).AddDays(D - current.Day);
+            return current.AddDays(D - current.Day).AddMonths(current.Day >= D ? 1 : 0);
         }
 
         /// <summary>
