@@ -197,8 +197,7 @@ namespace Telrino.Classes.Configuration
                 }
                 else if (createIfMissing)
                 {
-                    // The builder creates any missing elements along the path. It does not set
-                    // _isModified, so Save alone will not persist these additions.
+                    // The builder creates any missing elements along the path.
                     XmlDocumentBuilder doc = new XmlDocumentBuilder(_doc);
                     // An '@' after the last '/' means the path ends in an attribute. For example,
                     // "/a/b/@c" gives 5 > 4.
@@ -207,6 +206,7 @@ namespace Telrino.Classes.Configuration
                     else
                         doc.AddElement(xPath, value);
                     doc.Build();
+                    this._isModified = true;
                 }
             }
         }
