@@ -517,7 +517,7 @@ namespace Telrino.Data {
                 Logger.WriteTransactionException(newEx, null, LogLevel.Error);
             }
             else {
-                TelrinoLog.WriteEventLogOnly(newEx);
+                TelrinoLog.WriteEventLogOnly(newEx, applicationLogOnly: true);
             }
             if (throwException) {
                 this.Rollback();

@@ -73,7 +73,7 @@ namespace Telrino.Classes.Logger
             if (tenant != null && tenant.Enabled && !string.IsNullOrEmpty(tenant.ConnectionString))
                 return tenant;
 
-            TelrinoLog.WriteEventLogOnly(String.Format("Unable to create tenant context (identifier='{0}')\n{1}", identifier, Environment.StackTrace));
+            TelrinoLog.WriteEventLogOnly(String.Format("Unable to create tenant context (identifier='{0}')\n{1}", identifier, Environment.StackTrace), applicationLogOnly: true);
             return null;
         }
 
@@ -91,7 +91,7 @@ namespace Telrino.Classes.Logger
                         return tenantContext;
                     }
 
-                    TelrinoLog.WriteEventLogOnly(String.Format("Unable to create tenant context (identifier='{0}')\n{1}", identifier, Environment.StackTrace));
+                    TelrinoLog.WriteEventLogOnly(String.Format("Unable to create tenant context (identifier='{0}')\n{1}", identifier, Environment.StackTrace), applicationLogOnly: true);
                 }
             }
             catch
