@@ -14,7 +14,6 @@ connector=0
 [ "${1:-}" = "--connector" ] && connector=1
 
 dotnet build Telrino.sln -v quiet -nologo
-dotnet build stubs/SqlServer/SqlServer.csproj -v quiet -nologo
 
 tmp=$(mktemp -d)
 sql_pid=
@@ -27,10 +26,9 @@ trap cleanup EXIT
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 install="$tmp/install"
 
-# The sample install and the seed files, with their placeholders filled in.
+# The sample install, with its placeholders filled in.
 cp -r stubs/install "$install"
-cp -r stubs/SqlServer/seed "$tmp/seed"
-find "$install" "$tmp/seed" -type f -exec sed -i -e "s|@INSTALL_DIR@|$install|g" -e "s|@SQL_PORT@|$port|g" {} +
+find "$install" -type f -exec sed -i -e "s|@INSTALL_DIR@|$install|g" -e "s|@SQL_PORT@|$port|g" {} +
 [ "$connector" = 1 ] || rm "$install/Shipment Server/Web Site/Connectors/UPS/Web.Config"
 
 # What the product's installer registers: HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\
@@ -40,8 +38,9 @@ key="$MONO_REGISTRY_PATH/LocalMachine/software/microsoft/windows/currentversion/
 mkdir -p "$key"
 printf '<values>\n<value name="InstallLocation"\ntype="string">%s</value>\n</values>\n' "$install" > "$key/values.xml"
 
+seed=stubs/SqlServer/seed
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe --port "$port" --data "$tmp/data" \
-    --seed Main="$tmp/seed/main.sql" --seed Tenant1="$tmp/seed/tenant1.sql" --seed Tenant2="$tmp/seed/tenant2.sql" \
+    --seed Main=$seed/main.sql --seed Main=$seed/tenant.sql --seed Tenant1=$seed/tenant.sql --seed Tenant2=$seed/tenant.sql \
     > "$tmp/sqlserver.log" 2>&1 &
 sql_pid=$!
 for i in $(seq 100); do

@@ -105,16 +105,14 @@ namespace SqlServerStandIn
                 bool isNew = !File.Exists(file);
                 var conn = new SqliteConnection("Data Source=" + file + ";Version=3;Default Timeout=30");
                 conn.Open();
-                using (var cmd = conn.CreateCommand())
-                {
-                    cmd.CommandText = "PRAGMA journal_mode=WAL;";
-                    cmd.ExecuteNonQuery();
-                    if (isNew)
+                if (isNew)
+                    using (var cmd = conn.CreateCommand())
                     {
-                        cmd.CommandText = File.ReadAllText(Path.Combine(_baseDir, "schema.sql"));
+                        // WAL lets a session read while another one's transaction is open; the
+                        // mode stays with the file.
+                        cmd.CommandText = "PRAGMA journal_mode=WAL;" + File.ReadAllText(Path.Combine(_baseDir, "schema.sql"));
                         cmd.ExecuteNonQuery();
                     }
-                }
                 return conn;
             }
         }
@@ -144,6 +142,10 @@ namespace SqlServerStandIn
             }
             catch (Exception) when (_stopping) { }
             catch (IOException) { }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("SQL Server stand-in: session ended: " + ex);
+            }
             finally
             {
                 session.Close();
@@ -214,7 +216,7 @@ namespace SqlServerStandIn
                         case 0x0E: TransactionRequest(new TdsReader(message), w); break;
                         case 0x07: BulkLoad(new TdsReader(message), w); break;
                         case 0x06: w.Done(0xFD, 0x20, 0, 0); break;
-                        default: throw new IOException("unsupported TDS message type " + type);
+                        default: throw new NotSupportedException("unsupported TDS message type " + type);
                     }
                     Send(w.Stream.ToArray());
                 }
@@ -619,7 +621,7 @@ namespace SqlServerStandIn
             /// <summary>The rows of a bulk load, as SqlBulkCopy sends them after its "insert bulk" batch.</summary>
             void BulkLoad(TdsReader r, TdsWriter w)
             {
-                if (r.Byte() != 0x81) throw new IOException("bulk load without COLMETADATA");
+                if (r.Byte() != 0x81) throw new NotSupportedException("bulk load without COLMETADATA");
                 int count = r.UShort();
                 var columns = new List<Column>();
                 for (int i = 0; i < count; i++)

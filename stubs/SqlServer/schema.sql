@@ -32,3 +32,17 @@ CREATE TABLE [User Time Zones] (
     Username nvarchar(255) PRIMARY KEY,
     TimeZoneName nvarchar(100) NOT NULL
 );
+
+CREATE TABLE [Log Events] (
+    ID integer PRIMARY KEY,
+    ApplicationName nvarchar(255),
+    Time datetimeoffset,
+    Description nvarchar(255),
+    Type nvarchar(255),
+    Content ntext,
+    Level nvarchar(20),
+    TransactionID int,
+    UserName nvarchar(255),
+    UserIP nvarchar(100),
+    Success bit
+);

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Telrino.Tests
 {
+    [Collection(SampleInstall.Collection)]
     public class AppSettingsDocumentTests
     {
         const string Keys = "/configuration/appSettings/add";

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Telrino.Tests
 {
+    [Collection(SampleInstall.Collection)]
     public class ConnectorConfigTests
     {
         [Fact]

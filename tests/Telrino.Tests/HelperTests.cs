@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Telrino.Tests
 {
+    [Collection(SampleInstall.Collection)]
     public class HelperTests
     {
         static CultureInfo C(string name) { return new CultureInfo(name); }

@@ -12,8 +12,9 @@ namespace Telrino.Tests
     /// key, in a Mono registry store of its own (pass RegistryPath as MONO_REGISTRY_PATH).
     /// As the fixture of the collection below it serves Install.Instance, a process-wide
     /// singleton: it points this process's registry at the copy, and leaves the connection string
-    /// in the install's Configuration.xml, which Install imports on its first load. Every test
-    /// that reaches Install.Instance (also through Database or TelrinoLog) belongs to the collection.
+    /// in the install's Configuration.xml, which Install imports on its first load. Install finds
+    /// nothing when it is first reached before this fixture (also through TelrinoLog's logging),
+    /// and keeps nothing of a later one: so every test class belongs to the collection.
     /// </summary>
     public sealed class SampleInstall : IDisposable
     {
@@ -28,9 +29,14 @@ namespace Telrino.Tests
 
         private readonly bool forThisProcess;
 
-        /// <summary>The collection's install; its database port is 1, where nothing listens.</summary>
-        public SampleInstall() : this(1, true)
+        /// <summary>
+        /// The collection's install; its database is catalog Main of the in-process stand-in,
+        /// seeded with the master, two tenants (catalogs Tenant1 and Tenant2) and their settings.
+        /// </summary>
+        public SampleInstall() : this(StandIn.Server.Port, true)
         {
+            foreach (var seed in new[] { "Main=main.sql", "Main=tenant.sql", "Tenant1=tenant.sql", "Tenant2=tenant.sql" })
+                StandIn.Server.Seed(seed.Split('=')[0], Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed", seed.Split('=')[1]));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryPath);
         }
 

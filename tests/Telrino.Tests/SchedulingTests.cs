@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Telrino.Tests
 {
+    [Collection(SampleInstall.Collection)]
     public class SchedulingTests
     {
         [Fact]

@@ -1,26 +1,44 @@
+using System.Data.SqlClient;
 using System.Linq;
+using Telrino.Configuration;
 using Telrino.Data;
 using Xunit;
 
 namespace Telrino.Tests
 {
+    [Collection(SampleInstall.Collection)]
     public class StandInDataTests
     {
         [Fact]
         public void MasterAndTenantsAreReadBackFromTheMainDatabase()
         {
             var db = new Database(StandIn.NewCatalog("main.sql"));
+            using (var connection = new SqlConnection(db.ConnectionString))
+            {
+                connection.Open();
+                new SqlCommand("INSERT INTO [Tenants] (ID, Name, HostName, ConnectionString, TenantType) VALUES (4, 'Shared', 'shared.localhost', 'DBCONNECTIONSTRING', 1)", connection).ExecuteNonQuery();
+            }
 
             var master = db.GetMaster();
             Assert.True(master.IsMaster);
             Assert.Equal("localhost", master.HostName);
 
-            var product = new Telrino.Configuration.ProductInfo(System.IO.Path.GetTempFileName()) { ConnectionString = db.ConnectionString };
+            ProductInfo product = Install.Instance.ProductInfo;
             var tenants = db.GetTenants(product).ToList();
-            Assert.Equal(new[] { "Master", "Tenant One", "Tenant Two" }, tenants.Select(t => t.Name));
-            Assert.Equal(db.ConnectionString, tenants[0].ConnectionString);
+            Assert.Equal(new[] { "Master", "Tenant One", "Tenant Two", "Shared" }, tenants.Select(t => t.Name));
             Assert.Contains("Initial Catalog=Tenant1", tenants[1].ConnectionString);
-            Assert.Equal(new int?[] { 0, 1, 1 }, tenants.Select(t => t.TenantType));
+            Assert.Equal(product.ConnectionString, tenants[3].ConnectionString);
+            Assert.Equal(new int?[] { 0, 1, 1, 1 }, tenants.Select(t => t.TenantType));
+        }
+
+        [Fact]
+        public void AProcedureTheServerLacksThrowsADatabaseExceptionWhenAsked()
+        {
+            var db = new Database(StandIn.NewCatalog());
+            int id;
+            var ex = Assert.Throws<DatabaseException>(() => db.AddContentMaterialExemption(1, "type", "name", out id));
+            Assert.Equal(2812, Assert.IsType<SqlException>(ex.InnerException).Number);
+            Assert.Contains("AddContentMaterialExemption", ex.Message);
         }
     }
 }
