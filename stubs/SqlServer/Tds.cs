@@ -340,7 +340,8 @@ namespace SqlServerStandIn
                 case 0x26:
                     w.Byte(Length); WriteUnsigned(w, Convert.ToInt64(v, ci), Length); break;
                 case 0x68:
-                    w.Byte(1); w.Byte(Convert.ToBoolean(v is string ? (object)(((string)v) != "0" && ((string)v).ToLowerInvariant() != "false") : v, ci) ? 1 : 0); break;
+                    bool bit = v is string ? (string)v != "0" && !((string)v).Equals("false", StringComparison.OrdinalIgnoreCase) : Convert.ToBoolean(v, ci);
+                    w.Byte(1); w.Byte(bit ? 1 : 0); break;
                 case 0x6D:
                     w.Byte(Length);
                     if (Length == 4) w.Bytes(BitConverter.GetBytes(Convert.ToSingle(v, ci))); else w.Bytes(BitConverter.GetBytes(Convert.ToDouble(v, ci)));

@@ -230,7 +230,7 @@ namespace SqlServerStandIn
                 do
                 {
                     if (!ReadExactly(header, 8)) return null;
-                    type = header[0]; status = header[1];
+                    type = header[0]; status |= header[1];
                     int length = header[2] << 8 | header[3];
                     var payload = new byte[length - 8];
                     if (!ReadExactly(payload, payload.Length)) return null;
