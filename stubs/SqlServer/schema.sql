@@ -46,3 +46,53 @@ CREATE TABLE [Log Events] (
     UserIP nvarchar(100),
     Success bit
 );
+
+CREATE TABLE [Server] (
+    DatabaseVersion nvarchar(50),
+    BatchTrackTime1 int,
+    BatchTrackTime2 int,
+    BatchTrackTime3 int
+);
+
+CREATE TABLE [Shipments] (
+    ID integer PRIMARY KEY,
+    AccountID int NOT NULL,
+    PackageReference nvarchar(100),
+    ClosedDate datetimeoffset,
+    EndOfDayID int
+);
+
+CREATE TABLE [Shipment Special Services] (
+    ShipmentID int NOT NULL,
+    SpecialServiceID int NOT NULL
+);
+
+CREATE TABLE [Packages] (
+    ID integer PRIMARY KEY,
+    Voided bit NOT NULL DEFAULT 0
+);
+
+CREATE TABLE [Users] (
+    ID integer PRIMARY KEY,
+    UserName nvarchar(255) NOT NULL,
+    Email nvarchar(255),
+    Phone nvarchar(50),
+    JobTitle nvarchar(100),
+    Department nvarchar(100),
+    FullName nvarchar(255),
+    Enabled bit,
+    IsGroup bit,
+    HazardousEnabled bit,
+    HazardousShowNotification bit,
+    ProfileID int,
+    LocationID int,
+    ProfileToken nvarchar(255),
+    CostCenterID int,
+    Role int,
+    AccountCodeID int,
+    CompanyCodeID int,
+    TimezoneID int,
+    LocalizationID int,
+    IPAddress nvarchar(100),
+    LastActivity datetimeoffset
+);

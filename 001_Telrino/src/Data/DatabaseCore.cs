@@ -446,6 +446,7 @@ namespace Telrino.Data {
             }
             catch (Exception ex) {
                 this.ThrowAndLogException(ex, throwOnError, cmd);
+                ds = null;
             }
             finally {
                 if (cmd != null) {

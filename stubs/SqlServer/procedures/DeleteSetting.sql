@@ -1,0 +1,2 @@
+-- SQL Server stand-in: deletes setting @ID.
+DELETE FROM [Settings] WHERE ID = @ID;
