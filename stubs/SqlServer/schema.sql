@@ -46,3 +46,76 @@ CREATE TABLE [Log Events] (
     UserIP nvarchar(100),
     Success bit
 );
+
+CREATE TABLE [Servers] (
+    ID integer PRIMARY KEY,
+    HostName nvarchar(255) NOT NULL,
+    LastCheckIn datetime,
+    Scheduler bit NOT NULL DEFAULT 0,
+    ProductVersion nvarchar(50)
+);
+
+CREATE TABLE [Task Types] (
+    ID integer PRIMARY KEY,
+    Name nvarchar(100),
+    Description nvarchar(255),
+    Category nvarchar(100),
+    Priority int,
+    Visible bit NOT NULL DEFAULT 1,
+    TaskAssemblyBinding nvarchar(255)
+);
+
+CREATE TABLE [Tasks] (
+    ID integer PRIMARY KEY,
+    TaskTypeID int NOT NULL,
+    AccountID int,
+    UserID int,
+    Enabled bit NOT NULL DEFAULT 1,
+    RepeatInterval int,
+    RunAt nvarchar(50),
+    LastRun datetime,
+    RepeatBy int,
+    RepeatEvery int,
+    StartsOn datetime,
+    EndsOn datetime,
+    RepeatOn nvarchar(50),
+    RepeatFrequency int
+);
+
+CREATE TABLE [Task History] (
+    ID integer PRIMARY KEY,
+    TaskID int,
+    ServerName nvarchar(255),
+    Started datetimeoffset,
+    Finished datetimeoffset,
+    Duration int
+);
+
+CREATE TABLE [Task Allocations] (
+    ID integer PRIMARY KEY,
+    TenantID int NOT NULL,
+    TaskID int,
+    TaskTypeID int NOT NULL,
+    ServerID int,
+    Parameters nvarchar(4000),
+    Status int NOT NULL,
+    ScheduledTime datetime,
+    ProcessID int
+);
+
+CREATE TABLE [Users] (
+    UserName nvarchar(255) NOT NULL UNIQUE,
+    FullName nvarchar(255),
+    Phone nvarchar(50),
+    IsGroup bit,
+    Enabled bit,
+    Email nvarchar(255),
+    JobTitle nvarchar(100),
+    Department nvarchar(100),
+    MemorableQuestion nvarchar(255),
+    MemorableAnswer nvarchar(255),
+    Password nvarchar(255),
+    ProfileID int,
+    LocationID int,
+    HazardousEnabled bit
+);

@@ -322,8 +322,8 @@ namespace Telrino.Data
         }
 
         /// <summary>
-        /// No code in this class assigns this field, so it stays null unless set elsewhere through
-        /// reflection or a subclass path.
+        /// The subscribers of the public BulkCopyRowsAdded event, which adds and removes them here;
+        /// null while it has none.
         /// </summary>
         private SqlRowsCopiedEventHandler OnBulkCopyComplete;
 

@@ -27,7 +27,7 @@ namespace Telrino.Data
         /// <summary>
         /// Occurs when the SqlBulkCopy has added rows.
         /// </summary>
-        public event SqlRowsCopiedEventHandler BulkCopyRowsAdded;
+        public event SqlRowsCopiedEventHandler BulkCopyRowsAdded { add { OnBulkCopyComplete += value; } remove { OnBulkCopyComplete -= value; } }
 
         #endregion
 

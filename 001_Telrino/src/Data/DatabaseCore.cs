@@ -104,6 +104,7 @@ namespace Telrino.Data {
 
         public void Commit() {
             if (currentTransaction != null) {
+                SqlConnection connection = currentTransaction.Connection;
                 try {
                     currentTransaction.Commit();
                 }
@@ -113,9 +114,9 @@ namespace Telrino.Data {
                     this.ThrowAndLogException(ex, true, sqlCommand: null);
                 }
                 finally {
-                    if (currentTransaction.Connection != null) {
-                        currentTransaction.Connection.Close();
-                        currentTransaction.Connection.Dispose();
+                    if (connection != null) {
+                        connection.Close();
+                        connection.Dispose();
                     }
                     currentTransaction.Dispose();
                     currentTransaction = null;
@@ -130,10 +131,10 @@ namespace Telrino.Data {
 
         public void Rollback(string savepointName) {
             if (currentTransaction != null) {
+                SqlConnection connection = currentTransaction.Connection;
                 try {
-                    // A null or empty name rolls back the whole transaction. Either way the
-                    // finally below closes the connection and clears the transaction, so work
-                    // cannot continue after a rollback to a savepoint.
+                    // A null or empty name rolls back the whole transaction, which the finally
+                    // below then closes with its connection; a rollback to a savepoint keeps it open.
                     if (!string.IsNullOrEmpty(savepointName)) {
                         currentTransaction.Rollback(savepointName);
                     }
@@ -145,12 +146,14 @@ namespace Telrino.Data {
                     this.ThrowAndLogException(ex, true, sqlCommand: null);
                 }
                 finally {
-                    if (currentTransaction.Connection != null) {
-                        currentTransaction.Connection.Close();
-                        currentTransaction.Connection.Dispose();
+                    if (string.IsNullOrEmpty(savepointName)) {
+                        if (connection != null) {
+                            connection.Close();
+                            connection.Dispose();
+                        }
+                        currentTransaction.Dispose();
+                        currentTransaction = null;
                     }
-                    currentTransaction.Dispose();
-                    currentTransaction = null;
                 }
             }
         }

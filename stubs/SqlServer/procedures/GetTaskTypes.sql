@@ -1,0 +1,2 @@
+-- SQL Server stand-in: every task type.
+SELECT * FROM [Task Types] ORDER BY ID;
