@@ -72,9 +72,65 @@ CREATE TABLE [Packages] (
     Voided bit NOT NULL DEFAULT 0
 );
 
+CREATE TABLE [Servers] (
+    ID integer PRIMARY KEY,
+    HostName nvarchar(255) NOT NULL,
+    LastCheckIn datetime,
+    Scheduler bit NOT NULL DEFAULT 0,
+    ProductVersion nvarchar(50)
+);
+
+CREATE TABLE [Task Types] (
+    ID integer PRIMARY KEY,
+    Name nvarchar(100),
+    Description nvarchar(255),
+    Category nvarchar(100),
+    Priority int,
+    Visible bit NOT NULL DEFAULT 1,
+    TaskAssemblyBinding nvarchar(255)
+);
+
+CREATE TABLE [Tasks] (
+    ID integer PRIMARY KEY,
+    TaskTypeID int NOT NULL,
+    AccountID int,
+    UserID int,
+    Enabled bit NOT NULL DEFAULT 1,
+    RepeatInterval int,
+    RunAt nvarchar(50),
+    LastRun datetime,
+    RepeatBy int,
+    RepeatEvery int,
+    StartsOn datetime,
+    EndsOn datetime,
+    RepeatOn nvarchar(50),
+    RepeatFrequency int
+);
+
+CREATE TABLE [Task History] (
+    ID integer PRIMARY KEY,
+    TaskID int,
+    ServerName nvarchar(255),
+    Started datetimeoffset,
+    Finished datetimeoffset,
+    Duration int
+);
+
+CREATE TABLE [Task Allocations] (
+    ID integer PRIMARY KEY,
+    TenantID int NOT NULL,
+    TaskID int,
+    TaskTypeID int NOT NULL,
+    ServerID int,
+    Parameters nvarchar(4000),
+    Status int NOT NULL,
+    ScheduledTime datetime,
+    ProcessID int
+);
+
 CREATE TABLE [Users] (
     ID integer PRIMARY KEY,
-    UserName nvarchar(255) NOT NULL,
+    UserName nvarchar(255) NOT NULL UNIQUE,
     Email nvarchar(255),
     Phone nvarchar(50),
     JobTitle nvarchar(100),
@@ -94,5 +150,8 @@ CREATE TABLE [Users] (
     TimezoneID int,
     LocalizationID int,
     IPAddress nvarchar(100),
-    LastActivity datetimeoffset
+    LastActivity datetimeoffset,
+    MemorableQuestion nvarchar(255),
+    MemorableAnswer nvarchar(255),
+    Password nvarchar(255)
 );
