@@ -103,14 +103,13 @@ namespace SqlServerStandIn
             lock (CatalogLock)
             {
                 bool isNew = !File.Exists(file);
-                var conn = new SqliteConnection("Data Source=" + file + ";Version=3;Default Timeout=30");
+                // WAL lets a session read while another one's transaction is open.
+                var conn = new SqliteConnection("Data Source=" + file + ";Version=3;Default Timeout=30;Journal Mode=Wal");
                 conn.Open();
                 if (isNew)
                     using (var cmd = conn.CreateCommand())
                     {
-                        // WAL lets a session read while another one's transaction is open; the
-                        // mode stays with the file.
-                        cmd.CommandText = "PRAGMA journal_mode=WAL;" + File.ReadAllText(Path.Combine(_baseDir, "schema.sql"));
+                        cmd.CommandText = File.ReadAllText(Path.Combine(_baseDir, "schema.sql"));
                         cmd.ExecuteNonQuery();
                     }
                 return conn;
