@@ -46,3 +46,27 @@ CREATE TABLE [Log Events] (
     UserIP nvarchar(100),
     Success bit
 );
+
+CREATE TABLE [Log Transactions] (
+    ID integer PRIMARY KEY,
+    Description nvarchar(255),
+    ParentID int,
+    ApplicationName nvarchar(255),
+    Start datetimeoffset,
+    Stop datetimeoffset,
+    UserName nvarchar(255),
+    UserIP nvarchar(100)
+);
+
+CREATE TABLE [Log Requests] (
+    ID integer PRIMARY KEY,
+    LogTransactionID int,
+    Description nvarchar(255),
+    Type nvarchar(255),
+    Request ntext,
+    Response ntext,
+    Level nvarchar(20),
+    Start datetimeoffset,
+    Stop datetimeoffset,
+    Success bit
+);

@@ -514,7 +514,16 @@ namespace Telrino.Data {
             // transaction is rolled back first, which also closes its connection.
             DatabaseException newEx = DatabaseException.Create(ex, sqlCommand);
             if (Logger != null) {
-                Logger.WriteTransactionException(newEx, null, LogLevel.Error);
+                // The Logger writes to this database (a tenant's); cleared while it does, so a
+                // failing log write ends in the Application log below instead of recursing.
+                var logger = Logger;
+                Logger = null;
+                try {
+                    logger.WriteTransactionException(newEx, null, LogLevel.Error);
+                }
+                finally {
+                    Logger = logger;
+                }
             }
             else {
                 TelrinoLog.WriteEventLogOnly(newEx, applicationLogOnly: true);
