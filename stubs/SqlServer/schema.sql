@@ -155,3 +155,27 @@ CREATE TABLE [Users] (
     MemorableAnswer nvarchar(255),
     Password nvarchar(255)
 );
+
+CREATE TABLE [Log Transactions] (
+    ID integer PRIMARY KEY,
+    Description nvarchar(255),
+    ParentID int,
+    ApplicationName nvarchar(255),
+    Start datetimeoffset,
+    Stop datetimeoffset,
+    UserName nvarchar(255),
+    UserIP nvarchar(100)
+);
+
+CREATE TABLE [Log Requests] (
+    ID integer PRIMARY KEY,
+    LogTransactionID int,
+    Description nvarchar(255),
+    Type nvarchar(255),
+    Request ntext,
+    Response ntext,
+    Level nvarchar(20),
+    Start datetimeoffset,
+    Stop datetimeoffset,
+    Success bit
+);
