@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -17,29 +16,10 @@ namespace Telrino.Tests
     {
         static readonly DateTime Day = new DateTime(2016, 7, 1);
 
-        /// <summary>Runs SQL on the catalog, its values bound as @p0, @p1, ...</summary>
-        static void Exec(string connectionString, string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(connectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
-        }
-
-        static string[] Column(string connectionString, string sql)
-        {
-            var ds = new DataSet();
-            new SqlDataAdapter(sql, connectionString).Fill(ds);
-            return ds.Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToString(r[0])).ToArray();
-        }
-
         /// <summary>A shipment of the account with special service 65, closed at the given time.</summary>
         static void AddShipment(string cs, int id, int account, DateTimeOffset closed)
         {
-            Exec(cs, "INSERT INTO [Shipments] (ID, AccountID, PackageReference, ClosedDate) VALUES (@p0, @p1, @p2, @p3); " +
+            StandIn.Sql(cs, "INSERT INTO [Shipments] (ID, AccountID, PackageReference, ClosedDate) VALUES (@p0, @p1, @p2, @p3); " +
                 "INSERT INTO [Shipment Special Services] (ShipmentID, SpecialServiceID) VALUES (@p0, 65)", id, account, "PKG" + id, closed);
         }
 
@@ -50,7 +30,7 @@ namespace Telrino.Tests
         {
             string cs = StandIn.NewCatalog();
             var db = new Database(cs);
-            Exec(cs, "INSERT INTO [Server] (DatabaseVersion) VALUES ('7.4.1')");
+            StandIn.Sql(cs, "INSERT INTO [Server] (DatabaseVersion) VALUES ('7.4.1')");
             foreach (var s in new[] { Tuple.Create(1, 1, 9), Tuple.Create(2, 1, 15), Tuple.Create(3, 1, 20), Tuple.Create(4, 2, 9) })
                 AddShipment(cs, s.Item1, s.Item2, new DateTimeOffset(Day.AddHours(s.Item3), TimeSpan.Zero));
             AddShipment(cs, 5, 1, new DateTimeOffset(Day.AddDays(1), TimeSpan.Zero));
@@ -92,7 +72,7 @@ namespace Telrino.Tests
         public void IsPackageVoidedReadsABitScalar()
         {
             string cs = StandIn.NewCatalog();
-            Exec(cs, "INSERT INTO [Packages] (ID, Voided) VALUES (1, 1), (2, 0)");
+            StandIn.Sql(cs, "INSERT INTO [Packages] (ID, Voided) VALUES (1, 1), (2, 0)");
             var db = new Database(cs);
             Assert.Equal(new[] { true, false, false }, new[] { 1, 2, 3 }.Select(db.IsPackageVoided));
         }
@@ -101,7 +81,7 @@ namespace Telrino.Tests
         public void DatesComeBackInTheUsersTimeZone()
         {
             string cs = StandIn.NewCatalog();
-            Exec(cs, "INSERT INTO [User Time Zones] (Username, TimeZoneName) VALUES ('zoned', 'America/New_York')");
+            StandIn.Sql(cs, "INSERT INTO [User Time Zones] (Username, TimeZoneName) VALUES ('zoned', 'America/New_York')");
             AddShipment(cs, 1, 1, new DateTimeOffset(Day.AddHours(14), TimeSpan.Zero));
             AddShipment(cs, 2, 1, new DateTimeOffset(Day.AddHours(23.5), TimeSpan.FromHours(2)));
             var db = new Database(cs) { Username = "zoned" };
@@ -148,7 +128,7 @@ namespace Telrino.Tests
         {
             string cs = StandIn.NewCatalog("tenant.sql");
             Database db = TenantContext.Get(new Tenant { ID = 9, Name = "Broken", ConnectionString = cs }).Database;
-            Exec(cs, "DROP TABLE [Settings]; DROP TABLE [Users]; DROP TABLE [Packages]");
+            StandIn.Sql(cs, "DROP TABLE [Settings]; DROP TABLE [Users]; DROP TABLE [Packages]");
 
             Assert.Null(db.GetSettings(true));
             Assert.Equal(0, db.SetSetting(0, 90, "Lost", "x"));
@@ -156,7 +136,7 @@ namespace Telrino.Tests
             Assert.Equal(0, (int)db.SetUser(0, "carol", null, null, null, null, null, true, false, false, null, null, null, null, 1, true,
                 null, null, null, null, null, Day));
             Assert.False(db.IsPackageVoided(1));
-            string[] logged = Column(cs, "SELECT Content FROM [Log Events] ORDER BY ID");
+            string[] logged = StandIn.Sql(cs, "SELECT Content FROM [Log Events] ORDER BY ID").Select(r => (string)r[0]).ToArray();
             Assert.Equal(4, logged.Length);
             foreach (var logs in logged.Zip(new[] { "'GetSettingsTenant'", "'SetSetting'", "'DeleteSetting'", "'SetUser'" }, Tuple.Create))
                 Assert.Contains(logs.Item2, logs.Item1);

@@ -132,13 +132,13 @@ namespace Telrino.Tests
                     Assert.Contains("<zip>54321</zip>", endpoint.Next());
 
                     string cs = tenant.Database.ConnectionString;
-                    var requests = TenantLoggingTests.Sql(cs, "SELECT Description, Level, Request, Response FROM [Log Requests] ORDER BY ID");
+                    var requests = StandIn.Sql(cs, "SELECT Description, Level, Request, Response FROM [Log Requests] ORDER BY ID");
                     Assert.Equal(new[] { "Rate Info", "Rate Info" }, requests.Select(r => r[0] + " " + r[1]));
                     Assert.Equal(signed.OuterXml, requests[0][2]);
                     Assert.Contains("<zip>54321</zip>", (string)requests[1][2]);
                     Assert.All(requests, r => Assert.Contains("<GetRateResult>9.99</GetRateResult>", (string)r[3]));
                     Assert.Equal(new[] { "SOAP Request (GetRate) " + endpoint.Url, "SOAP Request (GetRate) " + endpoint.Url },
-                        TenantLoggingTests.Sql(cs, "SELECT Description, Content FROM [Log Events] WHERE Level = 'Debug'").Select(r => r[0] + " " + r[1]));
+                        StandIn.Sql(cs, "SELECT Description, Content FROM [Log Events] WHERE Level = 'Debug'").Select(r => r[0] + " " + r[1]));
                 }
             }
             finally
@@ -175,7 +175,7 @@ namespace Telrino.Tests
                 Assert.Contains("12345", endpoint.Next());
             }
 
-            var logged = TenantLoggingTests.Sql(tenant.Database.ConnectionString, "SELECT Description, Level, Request, Response FROM [Log Requests]").Single();
+            var logged = StandIn.Sql(tenant.Database.ConnectionString, "SELECT Description, Level, Request, Response FROM [Log Requests]").Single();
             Assert.Equal(new object[] { "WCF rate", "Info" }, logged.Take(2));
             Assert.Contains("<zip>12345</zip>", (string)logged[2]);
             Assert.Contains("<GetRateResult>7.50</GetRateResult>", (string)logged[3]);

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
 using System.IO;
 using SqlServerStandIn;
 
@@ -36,6 +39,23 @@ namespace Telrino.Tests
             foreach (string seed in seeds)
                 Server.Seed(catalog, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed", seed));
             return ConnectionString(catalog);
+        }
+
+        /// <summary>Runs SQL with the values as @p0, @p1, ...; the rows it reads, each as an array.</summary>
+        public static List<object[]> Sql(string connectionString, string sql, params object[] values)
+        {
+            using (var connection = new SqlConnection(connectionString))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                var rows = new List<object[]>();
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray());
+                return rows;
+            }
         }
     }
 }

@@ -13,11 +13,7 @@ namespace Telrino.Tests
         public void MasterAndTenantsAreReadBackFromTheMainDatabase()
         {
             var db = new Database(StandIn.NewCatalog("main.sql"));
-            using (var connection = new SqlConnection(db.ConnectionString))
-            {
-                connection.Open();
-                new SqlCommand("INSERT INTO [Tenants] (ID, Name, HostName, ConnectionString, TenantType) VALUES (4, 'Shared', 'shared.localhost', 'DBCONNECTIONSTRING', 1)", connection).ExecuteNonQuery();
-            }
+            StandIn.Sql(db.ConnectionString, "INSERT INTO [Tenants] (ID, Name, HostName, ConnectionString, TenantType) VALUES (4, 'Shared', 'shared.localhost', 'DBCONNECTIONSTRING', 1)");
 
             var master = db.GetMaster();
             Assert.True(master.IsMaster);

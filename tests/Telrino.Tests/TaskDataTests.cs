@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using Telrino.Data;
 using Telrino.Models;
@@ -38,9 +37,9 @@ namespace Telrino.Tests
             string cs = StandIn.NewCatalog();
             var lastRun = new DateTime(2016, 7, 1, 2, 0, 0);
             foreach (object[] row in new[] { new object[] { 1, "Purge", 5, "Tasks.Purge" }, new object[] { 2, "Import", 1, "Tasks.Import" } })
-                Sql(cs, "INSERT INTO [Task Types] (ID, Name, Priority, TaskAssemblyBinding) VALUES (@p0, @p1, @p2, @p3)", row);
+                StandIn.Sql(cs, "INSERT INTO [Task Types] (ID, Name, Priority, TaskAssemblyBinding) VALUES (@p0, @p1, @p2, @p3)", row);
             foreach (object[] row in new[] { new object[] { 1, 1, true, "02:00", DBNull.Value, DBNull.Value }, new object[] { 2, 2, false, "03:30", lastRun, 7 } })
-                Sql(cs, "INSERT INTO [Tasks] (ID, TaskTypeID, Enabled, RunAt, LastRun, UserID) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", row);
+                StandIn.Sql(cs, "INSERT INTO [Tasks] (ID, TaskTypeID, Enabled, RunAt, LastRun, UserID) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", row);
             var db = new Database(cs);
 
             Assert.Equal(new[] { "1 Purge True ", "2 Import False 2016-07-01" },
@@ -54,8 +53,8 @@ namespace Telrino.Tests
             Assert.Equal(1, db.SetTaskHistory(0, 1, "app1", lastRun, null, null));
             Assert.Equal(2, db.SetTaskHistory(0, 2, "app1", lastRun, null, null));
             Assert.Equal(1, db.SetTaskHistory(1, 1, "app1", lastRun, lastRun.AddMinutes(2), 120));
-            Assert.Equal(120, Sql(cs, "SELECT Duration FROM [Task History] WHERE ID = @p0 AND Finished IS NOT NULL", 1));
-            Assert.Equal(2, Sql(cs, "SELECT COUNT(*) FROM [Task History]"));
+            Assert.Equal(120, StandIn.Sql(cs, "SELECT Duration FROM [Task History] WHERE ID = @p0 AND Finished IS NOT NULL", 1)[0][0]);
+            Assert.Equal(2, StandIn.Sql(cs, "SELECT COUNT(*) FROM [Task History]")[0][0]);
 
             db.AddTaskAllocations(new List<TaskAllocation> { Allocation(2, 1), Allocation(3, null) });
             db.AddTaskAllocation(Allocation(2, 2));
@@ -98,16 +97,16 @@ namespace Telrino.Tests
             db.BulkCopyRowsAdded += (sender, e) => copied.Add(e.RowsCopied);
             db.BulkImportData(Users(0, 250), 100);
             Assert.Equal(new long[] { 100, 200 }, copied);
-            Assert.Equal(250, Sql(cs, "SELECT COUNT(*) FROM [Users]"));
-            Assert.Equal("user7@example.com|7|1|1|1", Sql(cs, "SELECT Email || '|' || ProfileID || '|' || LocationID || '|' || Enabled || '|' || HazardousEnabled FROM [Users] WHERE UserName = @p0", "user7"));
+            Assert.Equal(250, StandIn.Sql(cs, "SELECT COUNT(*) FROM [Users]")[0][0]);
+            Assert.Equal("user7@example.com|7|1|1|1", StandIn.Sql(cs, "SELECT Email || '|' || ProfileID || '|' || LocationID || '|' || Enabled || '|' || HazardousEnabled FROM [Users] WHERE UserName = @p0", "user7")[0][0]);
 
             // The last row's name is taken: the first two batches are sent, then all is undone.
             DataTable clash = Users(250, 250);
             clash.Rows[249][0] = "user0";
             db.BulkImportData(clash, 100);
             Assert.Equal(new long[] { 100, 200, 100, 200 }, copied);
-            Assert.Equal(250, Sql(cs, "SELECT COUNT(*) FROM [Users]"));
-            Assert.Equal(0, Sql(cs, "SELECT COUNT(*) FROM [Users] WHERE UserName = @p0", "user250"));
+            Assert.Equal(250, StandIn.Sql(cs, "SELECT COUNT(*) FROM [Users]")[0][0]);
+            Assert.Equal(0, StandIn.Sql(cs, "SELECT COUNT(*) FROM [Users] WHERE UserName = @p0", "user250")[0][0]);
         }
 
         static TaskAllocation Allocation(int tenantId, int? serverId)
@@ -123,18 +122,6 @@ namespace Telrino.Tests
             for (int i = first; i < first + count; i++)
                 table.Rows.Add("user" + i, "User " + i, "555-0" + i, false, true, "user" + i + "@example.com", "Clerk", "Shipping", "Pet?", "Rex", "hash" + i, i, 1, i % 2 == 1);
             return table;
-        }
-
-        static object Sql(string connectionString, string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(connectionString))
-            {
-                connection.Open();
-                var command = new SqlCommand(sql, connection);
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                return command.ExecuteScalar();
-            }
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,23 +19,6 @@ namespace Telrino.Tests
     [Collection(SampleInstall.Collection)]
     public class TenantLoggingTests
     {
-        /// <summary>Runs SQL with the values as @p0, @p1, ...; the rows it reads, each as an array.</summary>
-        internal static List<object[]> Sql(string connectionString, string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection(connectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                var rows = new List<object[]>();
-                using (var reader = command.ExecuteReader())
-                    while (reader.Read())
-                        rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray());
-                return rows;
-            }
-        }
-
         internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -50,7 +32,7 @@ namespace Telrino.Tests
         internal static TenantContext NewTenant(LogLevel level)
         {
             string cs = StandIn.NewCatalog("tenant.sql");
-            Sql(cs, "UPDATE [Settings] SET Value = @p0 WHERE ID = 1", level.ToString());
+            StandIn.Sql(cs, "UPDATE [Settings] SET Value = @p0 WHERE ID = 1", level.ToString());
             return TenantContext.Get(new Tenant { ID = 9, Name = "Tenant Nine", HostName = "tenant9.localhost", ConnectionString = cs, Enabled = true });
         }
 
@@ -86,7 +68,7 @@ namespace Telrino.Tests
             Assert.Equal("Tenant One", TenantContext.Get("2").Tenant.Name);
 
             string main = StandIn.ConnectionString("Main");
-            Sql(main, "INSERT INTO [Tenants] (ID, Name, HostName, ConnectionString, Enabled, TenantType) VALUES (50, 'Off', 'off.localhost', @p0, 0, 1)", main);
+            StandIn.Sql(main, "INSERT INTO [Tenants] (ID, Name, HostName, ConnectionString, Enabled, TenantType) VALUES (50, 'Off', 'off.localhost', @p0, 0, 1)", main);
             try
             {
                 Assert.Equal("Tenant Two", TenantContext.Get(Web("tenant1.localhost", "tenant1.localhost", "tenant2.localhost")).Tenant.Name);
@@ -101,7 +83,7 @@ namespace Telrino.Tests
             }
             finally
             {
-                Sql(main, "DELETE FROM [Tenants] WHERE ID = 50");
+                StandIn.Sql(main, "DELETE FROM [Tenants] WHERE ID = 50");
                 foreach (string host in new[] { "tenant1.localhost", "tenant2.localhost" })
                     HttpRuntime.Cache.Remove("TenantContext_" + host);
             }
@@ -112,7 +94,7 @@ namespace Telrino.Tests
         {
             TenantContext tenant = NewTenant(LogLevel.Error);
             string cs = tenant.Database.ConnectionString;
-            Sql(cs, "INSERT INTO [Settings] (ID, SettingTypeID, Value) VALUES (@p0, @p0, 'ship.localhost'), (@p1, @p1, 'True')",
+            StandIn.Sql(cs, "INSERT INTO [Settings] (ID, SettingTypeID, Value) VALUES (@p0, @p0, 'ship.localhost'), (@p1, @p1, 'True')",
                 (int)SettingType.ConnectShipHostName, (int)SettingType.ConnectShipUseSSL);
             Assert.Equal("https://ship.localhost/Progistics/XML_Processor/Server/XMLProcDLL.asp", tenant.ConnectShipUri.ToString());
             Assert.Equal("http://tenant9.localhost/ShipmentServer/Services/XmlService.aspx", tenant.GetXmlServiceUri().ToString());
@@ -121,9 +103,9 @@ namespace Telrino.Tests
                 tenant.GetXmlServiceUri("<TelrinoRateRequest/>").ToString());
 
             Assert.Equal("UTC", tenant.GetUserTimezone().Id);
-            Sql(cs, "INSERT INTO [User Time Zones] VALUES (@p0, 'Nowhere/Zone')", Environment.UserName);
+            StandIn.Sql(cs, "INSERT INTO [User Time Zones] VALUES (@p0, 'Nowhere/Zone')", Environment.UserName);
             Assert.Equal(TimeZoneInfo.Local, tenant.GetUserTimezone());
-            Assert.Equal("System.TimeZoneNotFoundException", Sql(cs, "SELECT Type FROM [Log Events] WHERE Level = 'Error'").Single()[0]);
+            Assert.Equal("System.TimeZoneNotFoundException", StandIn.Sql(cs, "SELECT Type FROM [Log Events] WHERE Level = 'Error'").Single()[0]);
 
             // A tenant whose database is down: its own logging of the failures ends in the event log.
             TenantContext down = TenantContext.Get(new Tenant { ID = 8, Enabled = true,
@@ -137,7 +119,7 @@ namespace Telrino.Tests
         {
             string main = StandIn.ConnectionString("Main"), mark = Guid.NewGuid().ToString("N");
             string install = Install.Instance.ProductInfo.InstallPath, events = Path.Combine(install, "EventLog");
-            Sql(main, "UPDATE [Settings] SET Value = 'Warn' WHERE ID = 1");
+            StandIn.Sql(main, "UPDATE [Settings] SET Value = 'Warn' WHERE ID = 1");
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + events);
             try
             {
@@ -151,10 +133,10 @@ namespace Telrino.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
-                Sql(main, "UPDATE [Settings] SET Value = 'Error' WHERE ID = 1");
+                StandIn.Sql(main, "UPDATE [Settings] SET Value = 'Error' WHERE ID = 1");
             }
 
-            var rows = Sql(main, "SELECT Level, Description, Type, Content FROM [Log Events] WHERE Content LIKE @p0 ORDER BY ID", "%" + mark + "%");
+            var rows = StandIn.Sql(main, "SELECT Level, Description, Type, Content FROM [Log Events] WHERE Content LIKE @p0 ORDER BY ID", "%" + mark + "%");
             Assert.Equal(new[] { "Warn Event  warning ", "Error Event System.InvalidOperationException System.InvalidOperationException: failure " },
                 rows.Select(r => string.Join(" ", r).Replace(mark, "")));
 
@@ -194,11 +176,11 @@ namespace Telrino.Tests
             Assert.False(quiet.IsActive);
 
             Assert.Equal(new object[] { "Rate shop", log.ApplicationName, Environment.UserName, Environment.MachineName },
-                Sql(cs, "SELECT Description, ApplicationName, UserName, UserIP FROM [Log Transactions] WHERE ID = @p0", transaction).Single());
+                StandIn.Sql(cs, "SELECT Description, ApplicationName, UserName, UserIP FROM [Log Transactions] WHERE ID = @p0", transaction).Single());
             Assert.Equal(new[] { "Rate XML Info True 1", "Ship  Info  1" },
-                Sql(cs, "SELECT Description, Type, Level, Success, LogTransactionID = @p0 FROM [Log Requests] ORDER BY ID", transaction)
+                StandIn.Sql(cs, "SELECT Description, Type, Level, Success, LogTransactionID = @p0 FROM [Log Requests] ORDER BY ID", transaction)
                     .Select(r => string.Join(" ", r)));
-            var logged = Sql(cs, "SELECT Description, Type, Level, Content, TransactionID FROM [Log Events] ORDER BY ID");
+            var logged = StandIn.Sql(cs, "SELECT Description, Type, Level, Content, TransactionID FROM [Log Events] ORDER BY ID");
             Assert.Equal(new[] { "Info event", "Exception", "Built" }, logged.Select(r => r[0]));
             Assert.Equal(new object[] { "Event", "System.ArgumentException", "Event" }, logged.Select(r => r[1]));
             Assert.All(logged, r => Assert.Equal(transaction, r[4]));

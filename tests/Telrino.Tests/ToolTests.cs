@@ -1,7 +1,7 @@
 using System;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using SqlServerStandIn;
 using Telrino.Classes.Configuration;
 using Xunit;
@@ -74,7 +74,7 @@ namespace Telrino.Tests
                     server.Seed(catalog, Path.Combine(seed, "tenant.sql"));
                 server.Seed("Main", Path.Combine(seed, "main.sql"));
                 if (tenantTwo != null)
-                    Scalar(server, "Main", "UPDATE [Tenants] SET ConnectionString = @Value WHERE ID = 3", tenantTwo);
+                    Scalar(server, "Main", "UPDATE [Tenants] SET ConnectionString = @p0 WHERE ID = 3", tenantTwo);
 
                 using (var sample = SampleInstall.ForProcess(server.Port))
                 {
@@ -113,17 +113,11 @@ namespace Telrino.Tests
             Assert.Equal("https://www.ups.com/other/Rate", Scalar(server, catalog, "SELECT Uri FROM [Carrier Functions] WHERE CarrierID <> 3"));
         }
 
-        /// <summary>Runs SQL on a catalog of the stand-in, with @Value when given; its first value.</summary>
-        static object Scalar(TdsServer server, string catalog, string sql, string value = null)
+        /// <summary>The first value that SQL reads from a catalog of the stand-in.</summary>
+        static object Scalar(TdsServer server, string catalog, string sql, params object[] values)
         {
-            using (var connection = new SqlConnection("Data Source=127.0.0.1," + server.Port + ";Initial Catalog=" + catalog + ";User ID=sa;Password=standin;Pooling=false"))
-            {
-                connection.Open();
-                var command = new SqlCommand(sql, connection);
-                if (value != null)
-                    command.Parameters.AddWithValue("@Value", value);
-                return command.ExecuteScalar();
-            }
+            return StandIn.Sql("Data Source=127.0.0.1," + server.Port + ";Initial Catalog=" + catalog + ";User ID=sa;Password=standin;Pooling=false", sql, values)
+                .Select(row => row[0]).FirstOrDefault();
         }
     }
 }
