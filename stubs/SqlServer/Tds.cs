@@ -29,19 +29,14 @@ namespace SqlServerStandIn
         public string BVarChar() { return Unicode(Byte()); }
         public string UsVarChar() { return Unicode(UShort()); }
 
-        /// <summary>Skips ALL_HEADERS and returns the transaction descriptor it carries (0: none).</summary>
-        public long AllHeaders()
+        /// <summary>
+        /// Skips ALL_HEADERS. Its transaction descriptor is not needed: a session's commands run on
+        /// its one SQLite connection, inside its open transaction if it has one.
+        /// </summary>
+        public void SkipAllHeaders()
         {
-            int start = Position, total = Int();
-            long descriptor = 0;
-            while (Position < start + total)
-            {
-                int header = Position, length = Int();
-                if (UShort() == 2) descriptor = Long();
-                Position = header + length;
-            }
-            Position = start + total;
-            return descriptor;
+            int start = Position;
+            Position = start + Int();
         }
 
         public byte[] Plp()

@@ -306,7 +306,7 @@ namespace SqlServerStandIn
 
             void Batch(TdsReader r, TdsWriter w)
             {
-                r.AllHeaders();
+                r.SkipAllHeaders();
                 string text = r.Unicode(r.Remaining / 2);
                 Respond(w, 0xFD, () =>
                 {
@@ -326,7 +326,7 @@ namespace SqlServerStandIn
 
             void Rpc(TdsReader r, TdsWriter w)
             {
-                r.AllHeaders();
+                r.SkipAllHeaders();
                 int nameLength = r.UShort();
                 string name = nameLength == 0xFFFF ? (r.UShort() == 10 ? "sp_executesql" : "sp_unknown") : r.Unicode(nameLength);
                 r.UShort();
@@ -557,7 +557,7 @@ namespace SqlServerStandIn
 
             void TransactionRequest(TdsReader r, TdsWriter w)
             {
-                r.AllHeaders();
+                r.SkipAllHeaders();
                 int request = r.UShort();
                 try
                 {
