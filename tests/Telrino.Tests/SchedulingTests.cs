@@ -54,6 +54,10 @@ namespace Telrino.Tests
 
             Assert.Null(ended.NextRun);
             Assert.Null(never.NextRun);
+            var counted = new ScheduleConfiguration { RepeatInterval = RepeatInterval.Frequently, RepeatEvery = 60, LastRun = lastRun, EndAt = 3, RunCount = 3 };
+            Assert.NotNull(counted.NextRun);
+            counted.RunCount = 4;
+            Assert.Null(counted.NextRun);
             Assert.Equal(now.Date.AddDays(1).AddHours(12), weekly.NextRun);
             var schedules = new List<ScheduleConfiguration> { weekly, frequent };
             schedules.Sort();

@@ -97,6 +97,9 @@ namespace Telrino.Classes {
                         return EndIndicator.AfterDateTime;
                     }
                 }
+                if (this.EndAt > 0) {
+                    return EndIndicator.AfterNumberOfOccurances;
+                }
                 return EndIndicator.Never;
             }
         }
@@ -147,8 +150,6 @@ namespace Telrino.Classes {
                     return null;
                 }
 
-                // This branch never fires as shown, because EndIndicator only yields AfterDateTime
-                // or Never.
                 if (this.EndIndicator == EndIndicator.AfterNumberOfOccurances && RunCount > EndAt) {
                     return null;
                 }
