@@ -67,12 +67,12 @@ namespace Telrino.Tests
                 Assert.Equal("new|b|", reread.GetAnyString("/configuration/custom/note") + "|"
                     + reread.GetAnyString("/configuration/custom/note/@kind") + "|" + reread.GetAnyString("/configuration/custom/missing"));
 
-                reread.SetAnyString("configuration/custom/extra/item", "e", true);
-                reread.SetAnyString("configuration/custom/extra/@type", "t", true);
+                reread.SetAnyString("/configuration/custom/extra/item", "e", true);
+                reread.SetAnyString("/configuration/custom/other/@type", "t", true);
                 reread.Save();
                 AppSettingsDocument created = AppSettingsDocument.Get(path);
                 Assert.Equal("e|t|new", created.GetAnyString("/configuration/custom/extra/item") + "|"
-                    + created.GetAnyString("/configuration/custom/extra/@type") + "|" + created.GetAnyString("/configuration/custom/note"));
+                    + created.GetAnyString("/configuration/custom/other/@type") + "|" + created.GetAnyString("/configuration/custom/note"));
             }
             finally
             {

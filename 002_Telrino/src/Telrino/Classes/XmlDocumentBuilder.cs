@@ -178,7 +178,7 @@ namespace Telrino.Classes
             foreach (string xpath in _nodeValueCollection.AllKeys)
             {
                 node = _doc;
-                parts = xpath.Split('/');
+                parts = xpath.TrimStart('/').Split('/');
                 for (i = 0; i < parts.Length; i++)
                 {
                     element = parts[i];
