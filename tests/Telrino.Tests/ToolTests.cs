@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using SqlServerStandIn;
 using Telrino.Classes.Configuration;
 using Xunit;
@@ -61,8 +62,32 @@ namespace Telrino.Tests
             });
         }
 
-        /// <summary>Runs the tool on fresh catalogs; tenantTwo, when given, is Tenant Two's connection string.</summary>
-        static void Run(bool connector, string tenantTwo, Action<string, TdsServer, SampleInstall> check)
+        [Fact]
+        public void AnInstallWithoutAConfigurationBlockIsUpdatedAndKeepsItsConfigurationXml()
+        {
+            Run(false, null, (output, server, sample) =>
+            {
+                foreach (string catalog in new[] { "Main", "Tenant1", "Tenant2" })
+                    Assert.Equal(Live, Scalar(server, catalog, "SELECT Value FROM [Settings] WHERE ID = 82"));
+                Assert.EndsWith("Successfully update all settings" + Environment.NewLine + "Press any key to quit", output.TrimEnd());
+                Assert.True(File.Exists(Path.Combine(sample.InstallDir, "Configuration.xml")));
+            }, sample =>
+            {
+                string applications = Path.Combine(sample.InstallDir, "Applications.xml");
+                XDocument doc = XDocument.Load(applications);
+                doc.Descendants("Configuration").Remove();
+                doc.Save(applications);
+                new XElement("Configuration", new XElement("ConnectionString", sample.ConnectionString))
+                    .Save(Path.Combine(sample.InstallDir, "Configuration.xml"));
+                File.Delete(Path.Combine(sample.InstallDir, @"Shipment Server/Web Site/Services/Web.Config"));
+            });
+        }
+
+        /// <summary>
+        /// Runs the tool on fresh catalogs; tenantTwo, when given, is Tenant Two's connection string,
+        /// and prepare, when given, changes the install before the run.
+        /// </summary>
+        static void Run(bool connector, string tenantTwo, Action<string, TdsServer, SampleInstall> check, Action<SampleInstall> prepare = null)
         {
             string data = Path.Combine(Path.GetTempPath(), "telrino-tool-" + Path.GetRandomFileName());
             var server = new TdsServer(data);
@@ -80,6 +105,7 @@ namespace Telrino.Tests
                 {
                     if (!connector)
                         File.Delete(Path.Combine(sample.InstallDir, ConnectorConfig));
+                    prepare?.Invoke(sample);
                     var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UPS_API_URL_Change_July_2016.exe") + "\"")
                     {
                         UseShellExecute = false,

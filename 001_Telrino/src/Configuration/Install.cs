@@ -85,7 +85,8 @@ namespace Telrino.Configuration {
                 ProductInfo = new ProductInfo(fileLocation);
 
                 // A connection string found in Configuration.xml is moved into ProductInfo and
-                // saved. The file is then deleted, so this import happens only once.
+                // saved. The file is deleted only when Save could keep it (a Configuration block
+                // exists), so this import happens once; otherwise it is read again on every load.
                 if (String.IsNullOrEmpty(ProductInfo.ConnectionString)) {
                     try {
                         string configFile = ProductInfo.InstallPath + @"\Configuration.xml";
@@ -97,12 +98,13 @@ namespace Telrino.Configuration {
                                 ProductInfo.ConnectionString = connStr;
                                 ProductInfo.Save();
 
-                                File.Delete(configFile);
+                                if (ProductInfo.HasData)
+                                    File.Delete(configFile);
                             }
                         }
                     }
                     catch (Exception ex) {
-                        TelrinoLog.WriteEventLogOnly("Could not load connection string", ex);
+                        TelrinoLog.WriteEventLogOnly("Could not load connection string", ex, applicationLogOnly: true);
                     }
                 }
 
@@ -164,7 +166,7 @@ namespace Telrino.Configuration {
             }
             catch (Exception ex) {
 
-                TelrinoLog.WriteEventLogOnly(ex);
+                TelrinoLog.WriteEventLogOnly(ex, applicationLogOnly: true);
             }
         }
 
@@ -187,7 +189,7 @@ namespace Telrino.Configuration {
 
             }
             else {
-                TelrinoLog.WriteEventLogOnly(String.Format("Unable to load configuration file '{0}'", configPath), EventLogEntryType.Warning);
+                TelrinoLog.WriteEventLogOnly(String.Format("Unable to load configuration file '{0}'", configPath), EventLogEntryType.Warning, applicationLogOnly: true);
             }
 
             return null;
