@@ -21,6 +21,10 @@ namespace Telrino.Tests
             Assert.Equal("d/m/y", DateFormatHelper.UserDateFormat(C("en-GB")));
             Assert.Equal("d.m.y", DateFormatHelper.UserDateFormat(C("de-DE")));
             Assert.Equal("y/m/d", DateFormatHelper.UserDateFormat(C("ja-JP")));
+            CultureInfo spaced = C("de-DE");
+            spaced.DateTimeFormat.DateSeparator = ". ";
+            spaced.DateTimeFormat.ShortDatePattern = "dd. MM. yyyy";
+            Assert.Equal("d. m. y", DateFormatHelper.UserDateFormat(spaced));
             Assert.Equal(C("en-US").DateTimeFormat.ShortTimePattern, DateFormatHelper.UserTimeFormat(C("en-US")));
             Assert.Equal("HH:mm", DateFormatHelper.UserTimeFormat(C("fr-FR")));
 

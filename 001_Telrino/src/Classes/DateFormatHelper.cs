@@ -197,11 +197,10 @@ namespace Telrino.Classes
         /// <returns>The formatted date. Format eg: d/m/y m-d-y y.m.d etc.</returns>
         public static string UserDateFormat(CultureInfo userCulture)
         {
-            // The pattern is split on every character of the separator, so a multi-character
-            // separator yields empty parts; at least three non-empty parts are required or the
-            // indexing throws.
+            // The pattern is split on every character of the separator and empty parts are
+            // dropped; at least three parts are required or the indexing throws.
             string dateSeparator = userCulture.DateTimeFormat.DateSeparator;
-            string[] formatParts = userCulture.DateTimeFormat.ShortDatePattern.Split(dateSeparator.ToArray());
+            string[] formatParts = userCulture.DateTimeFormat.ShortDatePattern.Split(dateSeparator.ToArray(), StringSplitOptions.RemoveEmptyEntries);
 
             // Only the first letter of each part is kept, lower-cased, so "dd/MM/yyyy" becomes
             // "d/m/y" and "M/d/yyyy" becomes "m/d/y".
