@@ -154,6 +154,8 @@ namespace Telrino.Tests
                 Assert.Equal(new[] { "3.00", "1234.50", "2.125", "1.00", "0.30" },
                     new[] { 3.0.ToCurrencyString(), 1234.5.ToCurrencyString(), 2.125.ToCurrencyString(),
                         1.0001.ToCurrencyString(), (0.1 + 0.2).ToCurrencyString() });
+                Thread.CurrentThread.CurrentCulture = C("de-DE");
+                Assert.Equal("1234,50", 1234.5.ToCurrencyString());
             }
             finally
             {

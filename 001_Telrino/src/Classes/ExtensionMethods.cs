@@ -42,9 +42,9 @@ namespace Telrino.Classes
 
 
                 string valString = val.ToString(String.Format("N{0}", numDecimal));
-                // Group separators are stripped, so 1234.5 gives "1234.50"; this assumes the
-                // current culture uses a comma for grouping.
-                return valString.Replace(",", "");
+                // Group separators are stripped, so 1234.5 gives "1234.50"; the separator is
+                // taken from the current culture.
+                return valString.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator, "");
             }
             catch
             {
