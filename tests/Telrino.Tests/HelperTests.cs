@@ -144,6 +144,7 @@ namespace Telrino.Tests
         {
             Assert.Equal("<?xml version=\"1.0\"?><a />", XmlHelper.RemoveDocTypeTag("<?xml version=\"1.0\"?><a/>"));
             Assert.Equal("<a><b>", XmlHelper.RemoveDocTypeTag("<a><b>"));
+            Assert.Equal("<a>!DOCTYPE</a>", XmlHelper.RemoveDocTypeTag("<a>!DOCTYPE</a>"));
 
             Assert.Equal(new[] { 0, 5, 10 }, new[] { (-3).Clamp(0, 10), 5.Clamp(0, 10), 42.Clamp(0, 10) });
 

@@ -35,11 +35,11 @@ namespace Telrino.Classes.Helpers {
             }
 
             XmlNode removeNode = null;
-            // Only top-level nodes are scanned, and only the first one whose markup contains
-            // "!DOCTYPE" is removed.
+            // Only top-level nodes are scanned, and only the first DocumentType node whose markup
+            // contains "!DOCTYPE" is removed.
             for (XmlNode node = doc.FirstChild; node != null; node = node.NextSibling) {
                 string outerXml = node.OuterXml;
-                if (outerXml.IndexOf("!DOCTYPE") > -1) {
+                if (node.NodeType == XmlNodeType.DocumentType && outerXml.IndexOf("!DOCTYPE") > -1) {
                     removeNode = node;
                     break;
                 }
