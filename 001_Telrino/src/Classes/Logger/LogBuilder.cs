@@ -393,11 +393,14 @@ namespace Telrino.Classes.Logger
         #region IClientMessageInspector members
         public void AfterReceiveReply(ref System.ServiceModel.Channels.Message reply, object correlationState)
         {
-            // Nothing is logged unless BeforeSendRequest ran first on this instance; concurrent
-            // calls through one shared inspector overwrite Request and Start.
-            if (reply != null && Request != null && Logger != null)
+            // Nothing is logged unless BeforeSendRequest ran first on this instance; each call's
+            // request and start time come back through its own correlation state.
+            var state = correlationState as Tuple<string, DateTime>;
+            var requestText = state != null ? state.Item1 : this.Request;
+            var start = state != null ? state.Item2 : this.Start;
+            if (reply != null && requestText != null && Logger != null)
             {
-                Logger.WriteTransactionRequestAndResponse(this.Description, this.Request, reply.ToString(), this.Start, DateTime.Now, LogLevel, null);
+                Logger.WriteTransactionRequestAndResponse(this.Description, requestText, reply.ToString(), start, DateTime.Now, LogLevel, null);
             }
         }
 
@@ -405,9 +408,11 @@ namespace Telrino.Classes.Logger
         {
             // Message.ToString is taken before the message is sent, capturing the request text for
             // the pair logged on reply.
-            Request = request.ToString();
-            Start = DateTime.Now;
-            return null;
+            var requestText = request.ToString();
+            var start = DateTime.Now;
+            Request = requestText;
+            Start = start;
+            return Tuple.Create(requestText, start);
         }
         #endregion IClientMessageInspector members
 
