@@ -35,6 +35,14 @@ namespace Telrino.Tests
             DateTime month = today.AddDays(1 - today.Day);
             Assert.Equal((day > today.Day ? month : month.AddMonths(1)).AddDays(day - 1).AddHours(21), monthly.NextRun);
             Assert.Equal(new DateTime(2024, 2, 15), new DateTime(2024, 1, 31).Next(15));
+
+            // Schedules that start in some days run from their start: on it, or on the first
+            // chosen weekday from it.
+            daily = new ScheduleConfiguration { RepeatInterval = RepeatInterval.Daily, RepeatEvery = 1, RunAt = "03:00", StartsOn = today.AddDays(3) };
+            Assert.Equal(today.AddDays(3).AddHours(3), daily.NextRun);
+            weekly = new ScheduleConfiguration { RepeatInterval = RepeatInterval.Weekly, RunAt = "08:00", StartsOn = today.AddDays(3).AddHours(23).AddMinutes(59),
+                RepeatOn = ((int)today.AddDays(2).DayOfWeek).ToString() };
+            Assert.Equal(today.AddDays(9).AddHours(8), weekly.NextRun);
         }
 
         [Fact]

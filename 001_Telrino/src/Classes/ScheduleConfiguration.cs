@@ -216,18 +216,19 @@ namespace Telrino.Classes {
                 if (this.RepeatInterval == RepeatInterval.Monthly || this.RepeatInterval == RepeatInterval.Weekly || this.RepeatInterval == RepeatInterval.Daily) {
 
                     // Day-based intervals ignore the lastrundate computed above and start from the
-                    // current moment.
-                    rundate = DateTime.Now;
+                    // current moment, or from StartsOn when that is later.
+                    bool startsLater = this.StartsOn > DateTime.Now;
+                    rundate = startsLater ? this.StartsOn.Value : DateTime.Now;
 
 
                     if (this.RepeatInterval == RepeatInterval.Daily) {
 
-                        GetRunAt(DateTime.Now, timespans, out starttSpan, out canRunTodayAfterStartTime);
+                        GetRunAt(rundate, timespans, out starttSpan, out canRunTodayAfterStartTime);
 
                         rundate = rundate.SetTime(starttSpan);
 
                         // ok we've already gone past the start time for today, so increment by [RepeatEvery] days
-                        if (!canRunTodayAfterStartTime) {
+                        if (!startsLater && !canRunTodayAfterStartTime) {
                             // Past today's slot, the next run is RepeatEvery days later at the
                             // same time. For example, RepeatEvery 2 at 23:00 with RunAt 22:00
                             // gives 22:00 two days ahead.
@@ -241,7 +242,7 @@ namespace Telrino.Classes {
                         // search for the next chosen day below.
                         canRunTodayAfterStartTime = false;
 
-                        if (aa.Contains((int)DateTime.Now.DayOfWeek)) {
+                        if (!startsLater && aa.Contains((int)DateTime.Now.DayOfWeek)) {
 
                             GetRunAt(DateTime.Now, timespans, out starttSpan, out canRunTodayAfterStartTime);
 
@@ -252,7 +253,7 @@ namespace Telrino.Classes {
 
                         if (!canRunTodayAfterStartTime && aa.Count > 0 && (this.RepeatInterval == RepeatInterval.Weekly || this.RepeatBy == RepeatBy.DayOfTheWeek)) {
 
-                            DateTime runDt = rundate;
+                            DateTime runDt = startsLater ? rundate.Date.AddDays(-1) : rundate;
                             double? smallestLower = null;
 
                             foreach (int pos in aa) {
@@ -290,7 +291,7 @@ namespace Telrino.Classes {
 
                         // Monthly matches on DateTime.Day, so RepeatOn holds 1 to 31. A day the
                         // current month lacks never matches today.
-                        if (aa.Contains(DateTime.Now.Day)) {
+                        if (!startsLater && aa.Contains(DateTime.Now.Day)) {
 
                             GetRunAt(DateTime.Now, timespans, out starttSpan, out canRunTodayAfterStartTime);
 
@@ -300,7 +301,7 @@ namespace Telrino.Classes {
 
                         if (!canRunTodayAfterStartTime) {
 
-                            DateTime loopingDate = rundate;
+                            DateTime loopingDate = startsLater ? rundate.AddDays(-1) : rundate;
                             double? smallestLower = null;
 
                             foreach (int pos in aa) {
