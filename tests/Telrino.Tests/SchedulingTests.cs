@@ -76,11 +76,14 @@ namespace Telrino.Tests
         public void SchedulerRunsADueScheduleReportsHandlerErrorsAndStops()
         {
             var schedule = new ScheduleConfiguration { RepeatInterval = RepeatInterval.Frequently, RepeatEvery = 1, LastRun = DateTime.Now.AddMilliseconds(-900) };
-            var scheduler = new Scheduler(schedule) { Sleep = 100 };
+            // The due schedule is the second one: the first is an hour away.
+            var scheduler = new Scheduler(new ScheduleConfiguration { RepeatInterval = RepeatInterval.Frequently, RepeatEvery = 3600, LastRun = DateTime.Now }) { Sleep = 100 };
+            scheduler.Schedules.Add(schedule);
             var done = new ManualResetEvent(false);
             int calls = 0, errors = 0;
             scheduler.RunScheduledTask += (pos, s) =>
             {
+                Assert.Same(schedule, scheduler.Schedules[pos]);
                 if (++calls == 1) throw new InvalidOperationException("first run fails");
                 done.Set();
                 return true;

@@ -109,8 +109,8 @@ namespace Telrino.Classes {
         }
 
         /// <summary>
-        /// Returns true once Stop has been signalled. Only _schedules[0] is considered; the list is
-        /// never sorted here, so other schedules are never chosen.
+        /// Returns true once Stop has been signalled. The schedule with the earliest NextRun is
+        /// chosen; _schedules[0] is used only when no schedule has a NextRun.
         /// </summary>
         private bool IsStopping(out ScheduleConfiguration nextTaskToRun) {
 
@@ -120,7 +120,7 @@ namespace Telrino.Classes {
 
                 if (_schedules.Count > 0) {
 
-                    nextTaskToRun = _schedules[0];
+                    nextTaskToRun = _schedules.Where(s => s.NextRun.HasValue).OrderBy(s => s.NextRun.Value).FirstOrDefault() ?? _schedules[0];
 
                     DateTime currentDt = DateTime.Now;
                     // .Value throws when NextRun is null, e.g. when the interval is Never. The
