@@ -236,7 +236,8 @@ namespace Telrino.Configuration {
             get {
                 try {
                     // The first call fills size with the value's length. The buffer is grown to
-                    // that length before the second call, so a longer path is read in full.
+                    // that length plus the terminating null before the second call, so a longer
+                    // path is read in full.
                     int size = 256;
                     System.Text.StringBuilder value = new System.Text.StringBuilder(size);
 
@@ -246,6 +247,7 @@ namespace Telrino.Configuration {
                         value,
                         ref size);
 
+                    size++;
                     value.EnsureCapacity(size);
 
                     MsiGetProductInfo(
@@ -281,9 +283,9 @@ namespace Telrino.Configuration {
 
         public static string GetValue(RegistryKey key, string keyPath, string valueName) {
             try {
-                // The key is opened writable, which can fail without admin rights. Any failure,
-                // including a missing key, returns null.
-                RegistryKey parameters = key.OpenSubKey(keyPath, true);
+                // The key is opened read-only. Any failure, including a missing key, returns
+                // null.
+                RegistryKey parameters = key.OpenSubKey(keyPath, false);
                 return (string)parameters.GetValue(valueName);
             }
             catch {
