@@ -10,7 +10,7 @@ namespace Telrino.Configuration
     {
       if (!string.IsNullOrEmpty(uri))
       {
-        if (!uri.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase))
+        if (uri.IndexOf("://", StringComparison.Ordinal) < 0)
         {
           uri = "http://" + uri;
         }
