@@ -775,9 +775,9 @@ namespace Telrino.Data
             sqlParams.Add(NullableSqlParameter.Create("@ProjectId", projectId));
             // The user group id is a string here while the other ids are ints.
             sqlParams.Add(new SqlParameter("@UserGroupId", usergroupId));
-            // Permissions is an int? but goes through a plain SqlParameter, unlike the other
-            // nullable ids in this method.
-            sqlParams.Add(new SqlParameter("@Permissions", permissions));
+            // Permissions is an int? and goes through the nullable helper, which sends a missing
+            // value as NULL; allowZero keeps 0 as a permission value.
+            sqlParams.Add(NullableSqlParameter.Create("@Permissions", permissions, true));
             sqlParams.Add(NullableSqlParameter.Create("@IsDefault", isDefault));
             sqlParams.Add(NullableSqlParameter.Create("@ProfileId", profileId));
             sqlParams.Add(NullableSqlParameter.Create("@UserId", userId));
