@@ -14,15 +14,15 @@ namespace Telrino.Data
                 SqlCommand insertCommand = new SqlCommand("SetDataViewFilters");
                 insertCommand.CommandType = CommandType.StoredProcedure;
                 insertCommand.Parameters.AddWithValue("@DataViewID", PDEDataView);
-                // Both branches add the same parameter name. The else branch passes a null value
-                // rather than a filters string.
+                // Both branches add the same parameter name. The else branch passes DBNull
+                // rather than a filters string, which clears the filters.
                 if (filters != null)
                 {
                     insertCommand.Parameters.AddWithValue("@DataViewFilters", filters);
                 }
                 else
                 {
-                    insertCommand.Parameters.AddWithValue("@DataViewFilters", null);
+                    insertCommand.Parameters.AddWithValue("@DataViewFilters", DBNull.Value);
                 }
                 return base.ExecuteCmd(insertCommand, false);
             }
@@ -199,9 +199,8 @@ namespace Telrino.Data
                 insertCommand.Parameters.AddWithValue("@DBUID", szUID);
                 insertCommand.Parameters.AddWithValue("@DBPWD", szPwd);
                 insertCommand.Parameters.AddWithValue("@DBUsesOpenQuery", dbUsesOpenQuery);
-                // @Synchronize is always sent as false here, whatever value bSyncDataSource
-                // carries.
-                insertCommand.Parameters.AddWithValue("@Synchronize", false);
+                // @Synchronize is sent with the value bSyncDataSource carries.
+                insertCommand.Parameters.AddWithValue("@Synchronize", bSyncDataSource);
                 insertCommand.Parameters.Add("@DataSourceID", SqlDbType.Int).Direction = ParameterDirection.Output;
                 base.ExecuteCmd(insertCommand, false);
                 // The new data source id is returned, or 0 when the call or the cast fails.
