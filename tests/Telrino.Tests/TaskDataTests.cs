@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using Telrino.Data;
 using Telrino.Models;
@@ -100,10 +101,11 @@ namespace Telrino.Tests
             Assert.Equal(250, StandIn.Sql(cs, "SELECT COUNT(*) FROM [Users]")[0][0]);
             Assert.Equal("user7@example.com|7|1|1|1", StandIn.Sql(cs, "SELECT Email || '|' || ProfileID || '|' || LocationID || '|' || Enabled || '|' || HazardousEnabled FROM [Users] WHERE UserName = @p0", "user7")[0][0]);
 
-            // The last row's name is taken: the first two batches are sent, then all is undone.
+            // The last row's name is taken: the first two batches are sent, then all is undone
+            // and the caller sees the failure.
             DataTable clash = Users(250, 250);
             clash.Rows[249][0] = "user0";
-            db.BulkImportData(clash, 100);
+            Assert.Throws<SqlException>(() => db.BulkImportData(clash, 100));
             Assert.Equal(new long[] { 100, 200, 100, 200 }, copied);
             Assert.Equal(250, StandIn.Sql(cs, "SELECT COUNT(*) FROM [Users]")[0][0]);
             Assert.Equal(0, StandIn.Sql(cs, "SELECT COUNT(*) FROM [Users] WHERE UserName = @p0", "user250")[0][0]);

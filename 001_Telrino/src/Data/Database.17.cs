@@ -269,18 +269,20 @@ namespace Telrino.Data
                         catch (Exception e)
                         {
                             // Rollback discards all batches already sent. The exception is logged
-                            // and not rethrown, so callers get no signal that the import failed.
+                            // and then rethrown, so callers see that the import failed.
                             transaction.Rollback();
 
                             #region Exception Handling
                             string exceptionString = string.Empty;
-                            exceptionString = exceptionString + "Connection String: " + this.ConnectionString + Environment.NewLine;
+                            exceptionString = exceptionString + "Database: " + connection.Database + Environment.NewLine;
                             exceptionString = exceptionString + "SQL Bulk Copy to Users " + Environment.NewLine;
                             exceptionString += Environment.NewLine;
 
                             TelrinoLog.WriteExceptionMessage(exceptionString, e);
 
                             #endregion
+
+                            throw;
                         }
                         finally
                         {
