@@ -295,7 +295,7 @@ namespace Telrino.Data
         public DataSet GetCostCenterTotals(int costCenterId, bool recursive)
         {
             return ExecuteSQLAndReturnDataSet(
-                String.Format("EXEC GetCostCenterTotals {0}, 0", costCenterId));
+                String.Format("EXEC GetCostCenterTotals {0}, {1}", costCenterId, recursive ? 1 : 0));
         }
 
         
