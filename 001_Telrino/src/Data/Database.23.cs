@@ -85,12 +85,11 @@ namespace Telrino.Data
                     // Writes the tenant back with every other field unchanged and only the
                     // password altered in the connection string. TenantType.Value throws if the
                     // stored tenant type is null.
-                    this.SetTenant(tenantData.ID, tenantData.Name, tenantData.HostName, tenantData.Enabled, sqlConnection.ToString(), tenantData.Priority, tenantData.SqlServerID, tenantData.TenantType.Value);
+                    return this.SetTenant(tenantData.ID, tenantData.Name, tenantData.HostName, tenantData.Enabled, sqlConnection.ToString(), tenantData.Priority, tenantData.SqlServerID, tenantData.TenantType.Value) != 0;
                 }
             }
 
-            // Returns false on every path, including after a successful change, so callers cannot
-            // use the result to tell whether the password was changed.
+            // Returns false when the tenant is not found or the login change fails.
             return false;
         }
 
