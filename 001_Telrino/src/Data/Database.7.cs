@@ -182,7 +182,7 @@ namespace Telrino.Data
             parameterList.Add(NullableSqlParameter.Create("@ShipmentDescription", shipmentDescription));
             parameterList.Add(NullableSqlParameter.Create("@CustomCarrierCode", customCarrierCode));
             parameterList.Add(NullableSqlParameter.Create("@BoLNumber", bolNumber));
-            parameterList.Add(NullableSqlParameter.Create("@TermsOfSaleConsigneeAccountNumber",string.Empty));
+            parameterList.Add(NullableSqlParameter.Create("@TermsOfSaleConsigneeAccountNumber", termsOfSaleConsigneeAccountNumber));
             parameterList.Add(NullableSqlParameter.Create("@B13ATransactionNumber", b13ATransactionNumber));
             parameterList.Add(NullableSqlParameter.Create("@ConsolidatedShipmentID", consolidatedShipmentID));
             parameterList.Add(NullableSqlParameter.Create("@QuoteIdentifier", quoteIdentifier));
