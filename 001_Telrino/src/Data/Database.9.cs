@@ -363,10 +363,13 @@ namespace Telrino.Data
 
 			try
 			{
-				// This shares the "GetRateGroupMembers" method name with the id-only lookup; the
-				// key differs only by the appended name, so an empty name gives the same key as
-				// that lookup.
-				MethodCache cache = new MethodCache(Cache, CacheKey, "GetRateGroupMembers", rateGroupID.ToString() + rateGroupName);
+				// The id and name are passed as separate key parts under this method's own name,
+				// so each pair gets its own entry.
+				StringCollection keys = new StringCollection();
+				keys.Add(rateGroupID.ToString());
+				keys.Add(rateGroupName);
+
+				MethodCache cache = new MethodCache(Cache, CacheKey, "GetRateGroupMembersByName", keys);
 				object returnValue = null;
 
 				if (useCache)
