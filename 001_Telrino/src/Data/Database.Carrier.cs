@@ -149,13 +149,12 @@ namespace Telrino.Data
         #region Get
 
         /// <summary>
-        /// carrierServiceID is the only part of the cache key, so results for different languages
-        /// share one entry. A cached read can return a DataSet fetched in another language.
+        /// The cache key combines carrierServiceID and language, so each language has its own entry.
         /// </summary>
         public DataSet GetCarrierService(int carrierServiceID, bool useCache, string language = null)
         {
             DataSet ds = null;
-            MethodCache cache = new MethodCache(Cache, CacheKey, "GetCarrierService", carrierServiceID.ToString());
+            MethodCache cache = new MethodCache(Cache, CacheKey, "GetCarrierService", language == null ? carrierServiceID.ToString() : carrierServiceID.ToString() + "|" + language);
 
             object methodCache = null;
             if (useCache)
