@@ -355,8 +355,7 @@ namespace Telrino.Data
 
         /// <summary>
         /// Adds more bytes to an output item already created by AddOutputItem, looked up by the
-        /// Guid that method returned. Failures are logged only, so a lost chunk is not reported to
-        /// the caller.
+        /// Guid that method returned. Failures are logged and then rethrown to the caller.
         /// </summary>
         public void AppendOutputItemContent(Guid guid, byte[] content)
         {
@@ -374,6 +373,7 @@ namespace Telrino.Data
             catch (Exception ex)
             {
                 TelrinoLog.WriteException(ex);
+                throw;
             }
             finally
             {
