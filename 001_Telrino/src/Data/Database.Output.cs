@@ -488,7 +488,7 @@ namespace Telrino.Data
             List<SqlParameter> list = new List<SqlParameter>();
             list.Add(idParm);
             list.Add(NullableSqlParameter.Create("@Description", description));
-            list.Add(new SqlParameter("@SEDMethodId", sedMethodId));
+            list.Add(NullableSqlParameter.Create("@SEDMethodId", sedMethodId, true));
             list.Add(NullableSqlParameter.Create("@SEDExemptNumber", sedExemptNumber));
             list.Add(NullableSqlParameter.Create("@ExportReasonId", exportReasonId));
             list.Add(NullableSqlParameter.Create("@ExportCodeId", exportCodeId));
