@@ -1015,10 +1015,9 @@ namespace Telrino.Data
             DataSet dataSet = null;
             try
             {
-                // The cache key holds only carrierID. A cached set is therefore returned
-                // regardless of the language argument, and the set that gets cached is whichever
-                // language was fetched first.
-                MethodCache cache = new MethodCache(Cache, CacheKey, "GetCarrier", carrierID.ToString());
+                // The cache key holds carrierID and the language, so each language gets its own
+                // cached set.
+                MethodCache cache = new MethodCache(Cache, CacheKey, "GetCarrier", carrierID.ToString() + "|" + language);
 
                 object result = null;
 
@@ -1133,8 +1132,8 @@ namespace Telrino.Data
             if (document.FirstChild.NodeType != XmlNodeType.XmlDeclaration)
             {
                 // A .NET string reaches SQL Server as UTF-16, so the declaration must say utf-16.
-                // When there was no declaration, one is inserted ahead of the root element.
-                document.InsertBefore(document.CreateXmlDeclaration("1.0", "utf-16", null), document.DocumentElement);
+                // When there was no declaration, one is inserted at the start of the document.
+                document.InsertBefore(document.CreateXmlDeclaration("1.0", "utf-16", null), document.FirstChild);
             }
             else
             {
