@@ -467,9 +467,9 @@ namespace Telrino.Data
                         comm.CommandType = CommandType.StoredProcedure;
 
                         comm.Parameters.AddWithValue("@Alias", alias);
-                        // No size is given for this NVarChar output parameter, so the length of
-                        // the returned text is not stated here.
-                        comm.Parameters.Add("@MeasurementUnit", SqlDbType.NVarChar).Direction = ParameterDirection.Output;
+                        // The NVarChar output parameters are sized -1 (max), as an output
+                        // parameter of size 0 makes the command throw.
+                        comm.Parameters.Add("@MeasurementUnit", SqlDbType.NVarChar, -1).Direction = ParameterDirection.Output;
 
                         sqlConnection.Open();
                         comm.ExecuteNonQuery();
@@ -537,7 +537,7 @@ namespace Telrino.Data
                         comm.CommandType = CommandType.StoredProcedure;
 
                         comm.Parameters.AddWithValue("@Alias", alias);
-                        comm.Parameters.Add("@CurrencyCode", SqlDbType.NVarChar).Direction = ParameterDirection.Output;
+                        comm.Parameters.Add("@CurrencyCode", SqlDbType.NVarChar, -1).Direction = ParameterDirection.Output;
 
                         sqlConnection.Open();
                         comm.ExecuteNonQuery();
