@@ -107,7 +107,7 @@ namespace Telrino.Data {
                 if (nullableValue <= 0) {
                     return new SqlParameter(parameterName, DBNull.Value);
                 }
-                return new SqlParameter(parameterName, nullableValue);
+                return new SqlParameter(parameterName, (decimal)nullableValue);
             }
 
             /// <summary>
