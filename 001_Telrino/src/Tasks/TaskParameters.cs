@@ -120,8 +120,10 @@ namespace Telrino.Tasks
 		{
 			var s = new StringBuilder();
 
-			// Throws when the object was not built from arguments, because Arguments is then null.
-			foreach (var arg in Arguments)
+			// When the object was not built from arguments, the arguments are taken from ToString.
+			var args = Arguments ?? Regex.Split(ToString(), @"' ").Where(a => a != string.Empty).ToArray();
+
+			foreach (var arg in args)
 			{
 				var key = string.Empty;
 				var val = string.Empty;
