@@ -68,8 +68,8 @@ namespace UPS_API_URL_Change_July_2016
                 }
             }catch(Exception ex)
             {
-                // An exception leaves bSuccessfulUpdate at whatever value it held when the
-                // exception was thrown.
+                // An exception means the update did not complete, so the result is a failure.
+                bSuccessfulUpdate = false;
                 Console.WriteLine(ex.Message);
             }
             finally
