@@ -368,9 +368,8 @@ namespace Telrino.Data
         public DataSet GetProfile(int? profileId)
         {
             List<SqlParameter> parameters = new List<SqlParameter>();
-            // A null profileId is passed as a null Value; how ADO.NET sends that depends on the
-            // parameter's null handling.
-            parameters.Add(new SqlParameter("@ProfileID", profileId));
+            // A null profileId is sent as NULL.
+            parameters.Add(NullableSqlParameter.Create("@ProfileID", profileId, true));
 
             // and null for the Activation token to fill the spot of the outputed variable.
             parameters.Add(NullableSqlParameter.Create("@ActivationToken", string.Empty));
@@ -876,9 +875,8 @@ namespace Telrino.Data
         {
             List<SqlParameter> parameters = new List<SqlParameter>();
             parameters.Add(new SqlParameter("@ProjectID", projectID));
-            // A null multiSelect gives the parameter a null Value, so how it is sent is left to
-            // ADO.NET's null handling.
-            parameters.Add(new SqlParameter("@MultiSelect", multiSelect));
+            // A null multiSelect is sent as NULL.
+            parameters.Add(NullableSqlParameter.Create("@MultiSelect", multiSelect));
             ExecuteCmd("SetSearchMultiSelect", parameters, false);
         }
 

@@ -591,9 +591,8 @@ namespace Telrino.Data
 
             paramz.Add(resultParam);
             paramz.Add(NullableSqlParameter.Create("@Description", description));
-            // carrierId is nullable but sent as a plain SqlParameter, not through
-            // NullableSqlParameter.
-            paramz.Add(new SqlParameter("@CarrierID", carrierId));
+            // A null carrierId is sent as NULL.
+            paramz.Add(NullableSqlParameter.Create("@CarrierID", carrierId, true));
             paramz.Add(NullableSqlParameter.Create("@Identifier", identifier));
             paramz.Add(NullableSqlParameter.Create("@Password", password));
             paramz.Add(new SqlParameter("@IsDefault", isDefault));

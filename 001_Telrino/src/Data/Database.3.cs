@@ -572,10 +572,9 @@ namespace Telrino.Data
             try
             {
                 SqlParameter[] parameters = new SqlParameter[1];
-                parameters[0] = new SqlParameter("@ID", printEngineID);
-                // The procedure called is GetCustomPrintEngine. When printEngineID is null, the
-                // SqlParameter value is a CLR null rather than DBNull.Value, and SqlClient does
-                // not send that as a SQL NULL.
+                parameters[0] = NullableSqlParameter.Create("@ID", printEngineID, true);
+                // The procedure called is GetCustomPrintEngine. A null printEngineID is sent as
+                // NULL.
                 ds = ExecuteAndReturnDataSet("GetCustomPrintEngine", parameters, false, MethodCache.SlidingExpiration.None);
             }
             catch (Exception error)
