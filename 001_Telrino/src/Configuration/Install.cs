@@ -37,8 +37,7 @@ namespace Telrino.Configuration {
             get { return Uri != null ? Uri.Host : null; }
             set {
                 var hostOrUrl = value;
-                if (!hostOrUrl.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) &&
-                        !hostOrUrl.StartsWith("ftp://", StringComparison.CurrentCultureIgnoreCase)) {
+                if (hostOrUrl.IndexOf("://", StringComparison.Ordinal) < 0) {
 
                     hostOrUrl = "ftp://" + hostOrUrl;
                 }
