@@ -21,6 +21,10 @@ namespace Telrino.Tests
             Assert.Equal("d/m/y", DateFormatHelper.UserDateFormat(C("en-GB")));
             Assert.Equal("d.m.y", DateFormatHelper.UserDateFormat(C("de-DE")));
             Assert.Equal("y/m/d", DateFormatHelper.UserDateFormat(C("ja-JP")));
+            CultureInfo spaced = C("de-DE");
+            spaced.DateTimeFormat.DateSeparator = ". ";
+            spaced.DateTimeFormat.ShortDatePattern = "dd. MM. yyyy";
+            Assert.Equal("d. m. y", DateFormatHelper.UserDateFormat(spaced));
             Assert.Equal(C("en-US").DateTimeFormat.ShortTimePattern, DateFormatHelper.UserTimeFormat(C("en-US")));
             Assert.Equal("HH:mm", DateFormatHelper.UserTimeFormat(C("fr-FR")));
 
@@ -140,6 +144,7 @@ namespace Telrino.Tests
         {
             Assert.Equal("<?xml version=\"1.0\"?><a />", XmlHelper.RemoveDocTypeTag("<?xml version=\"1.0\"?><a/>"));
             Assert.Equal("<a><b>", XmlHelper.RemoveDocTypeTag("<a><b>"));
+            Assert.Equal("<a>!DOCTYPE</a>", XmlHelper.RemoveDocTypeTag("<a>!DOCTYPE</a>"));
 
             Assert.Equal(new[] { 0, 5, 10 }, new[] { (-3).Clamp(0, 10), 5.Clamp(0, 10), 42.Clamp(0, 10) });
 
@@ -150,6 +155,8 @@ namespace Telrino.Tests
                 Assert.Equal(new[] { "3.00", "1234.50", "2.125", "1.00", "0.30" },
                     new[] { 3.0.ToCurrencyString(), 1234.5.ToCurrencyString(), 2.125.ToCurrencyString(),
                         1.0001.ToCurrencyString(), (0.1 + 0.2).ToCurrencyString() });
+                Thread.CurrentThread.CurrentCulture = C("de-DE");
+                Assert.Equal("1234,50", 1234.5.ToCurrencyString());
             }
             finally
             {
