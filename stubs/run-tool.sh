@@ -53,4 +53,4 @@ for i in $(seq 100); do
     sleep 0.1
 done
 
-MONO_IOMAP=all mono 002_Telrino/src/UPS_API_URL_Change_July_2016/bin/Debug/net48/UPS_API_URL_Change_July_2016.exe
+MONO_IOMAP=all mono UPS_API_URL_Change_July_2016/bin/Debug/net48/UPS_API_URL_Change_July_2016.exe
