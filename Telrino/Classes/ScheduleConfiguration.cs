@@ -170,7 +170,7 @@ namespace Telrino.Classes {
                     }
                 }
 
-                List<int> aa = new List<int>();
+                List<int> repeatOnDays = new List<int>();
                 DateTime lastrundate = this.LastRun ?? dt;
                 DateTime rundate = lastrundate;
 
@@ -193,16 +193,16 @@ namespace Telrino.Classes {
                         // Convert.ToInt32 throw out of the getter.
                         if (!String.IsNullOrEmpty(this.RepeatOn)) {
                             foreach (string str in this.RepeatOn.Split(',')) {
-                                aa.Add(Convert.ToInt32(str));
+                                repeatOnDays.Add(Convert.ToInt32(str));
                             }
                         }
-                        if (aa.Count > 0) {
-                            aa.Sort();
+                        if (repeatOnDays.Count > 0) {
+                            repeatOnDays.Sort();
                             // Sunday is DayOfWeek 0, so after sorting it is moved to the end. This
                             // makes the order run Monday to Sunday, e.g. {0,2,5} becomes {2,5,0}.
-                            if (aa[0] == 0) {
-                                aa.RemoveAt(0);
-                                aa.Add(0);
+                            if (repeatOnDays[0] == 0) {
+                                repeatOnDays.RemoveAt(0);
+                                repeatOnDays.Add(0);
                             }
                         }
                         break;
@@ -242,7 +242,7 @@ namespace Telrino.Classes {
                         // search for the next chosen day below.
                         canRunTodayAfterStartTime = false;
 
-                        if (!startsLater && aa.Contains((int)DateTime.Now.DayOfWeek)) {
+                        if (!startsLater && repeatOnDays.Contains((int)DateTime.Now.DayOfWeek)) {
 
                             GetRunAt(DateTime.Now, timespans, out starttSpan, out canRunTodayAfterStartTime);
 
@@ -251,12 +251,12 @@ namespace Telrino.Classes {
                         }
 
 
-                        if (!canRunTodayAfterStartTime && aa.Count > 0 && (this.RepeatInterval == RepeatInterval.Weekly || this.RepeatBy == RepeatBy.DayOfTheWeek)) {
+                        if (!canRunTodayAfterStartTime && repeatOnDays.Count > 0 && (this.RepeatInterval == RepeatInterval.Weekly || this.RepeatBy == RepeatBy.DayOfTheWeek)) {
 
                             DateTime runDt = startsLater ? rundate.Date.AddDays(-1) : rundate;
                             double? smallestLower = null;
 
-                            foreach (int pos in aa) {
+                            foreach (int pos in repeatOnDays) {
 
                                 DayOfWeek dayOfWeek = (DayOfWeek)pos;
 
@@ -291,7 +291,7 @@ namespace Telrino.Classes {
 
                         // Monthly matches on DateTime.Day, so RepeatOn holds 1 to 31. A day the
                         // current month lacks never matches today.
-                        if (!startsLater && aa.Contains(DateTime.Now.Day)) {
+                        if (!startsLater && repeatOnDays.Contains(DateTime.Now.Day)) {
 
                             GetRunAt(DateTime.Now, timespans, out starttSpan, out canRunTodayAfterStartTime);
 
@@ -304,7 +304,7 @@ namespace Telrino.Classes {
                             DateTime loopingDate = startsLater ? rundate.AddDays(-1) : rundate;
                             double? smallestLower = null;
 
-                            foreach (int pos in aa) {
+                            foreach (int pos in repeatOnDays) {
 
                                 int dayOfMonth = pos;
 
