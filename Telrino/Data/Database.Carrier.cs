@@ -154,7 +154,7 @@ namespace Telrino.Data
         public DataSet GetCarrierService(int carrierServiceID, bool useCache, string language = null)
         {
             DataSet ds = null;
-            MethodCache cache = new MethodCache(Cache, CacheKey, "GetCarrierService", language == null ? carrierServiceID.ToString() : carrierServiceID.ToString() + "|" + language);
+            MethodCache cache = new MethodCache(Cache, CacheKey, "GetCarrierService", carrierServiceID.ToString() + "|" + language);
 
             object methodCache = null;
             if (useCache)
