@@ -28,8 +28,13 @@ namespace Telrino.Tasks
 		/// that itself contains "' " is cut in two, and the piece without an equals sign then fails
 		/// parsing.
 		/// </summary>
-		public TaskParameters(string parameters) : this(Regex.Split(parameters, @"' ").Where(s => s != string.Empty).ToArray())
+		public TaskParameters(string parameters) : this(SplitArguments(parameters))
 		{
+		}
+
+		private static string[] SplitArguments(string parameters)
+		{
+			return Regex.Split(parameters, @"' ").Where(s => s != string.Empty).ToArray();
 		}
 
         public string[] Arguments { get; private set; }
@@ -121,7 +126,7 @@ namespace Telrino.Tasks
 			var s = new StringBuilder();
 
 			// When the object was not built from arguments, the arguments are taken from ToString.
-			var args = Arguments ?? Regex.Split(ToString(), @"' ").Where(a => a != string.Empty).ToArray();
+			var args = Arguments ?? SplitArguments(ToString());
 
 			foreach (var arg in args)
 			{
