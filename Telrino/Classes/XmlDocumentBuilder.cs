@@ -116,9 +116,9 @@ namespace Telrino.Classes
             string parentNode = xpath.Substring(0, parentNodeLastChar);
             string attributeNode = xpath.Substring(posAttributeSign);
 
-            // Stored as "@name=value" on the parent path. AddValue later splits this string on
-            // '='.
-            this._nodeValueCollection.Add(parentNode, attributeNode + "=" + val);
+            // Stored as { "@name", value } on the parent path, so AddValue tells it from element
+            // text.
+            this._nodeValueCollection.Add(parentNode, new string[] { attributeNode, val });
         }
 
         /// <summary>
@@ -220,11 +220,10 @@ namespace Telrino.Classes
             else
             {
                 string value = Convert.ToString(val);
-                if (value.StartsWith("@"))
+                if (val is string[])
                 {
-                    // A value containing '=' keeps only the text between the first and second '='.
-                    // For example, "@c=a=b" sets c to "a".
-                    string[] strTemp = value.Split(new char[] { '=' });
+                    // An attribute from AddAttribute: its "@name" and its whole value.
+                    string[] strTemp = (string[])val;
                     if (strTemp[0] == "@xsi:nil")
                     {
                         string nmsp = "http://www.w3.org/2001/XMLSchema-instance";

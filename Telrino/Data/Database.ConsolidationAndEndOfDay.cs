@@ -427,8 +427,8 @@ namespace Telrino.Data
                 // The date is written out in the user's short date pattern and read back with the
                 // target culture's pattern, so this only succeeds when the two patterns match in
                 // shape; a mismatch throws FormatException, which this method does not catch. The
-                // time of day is dropped by the round trip.
-                return DateTime.ParseExact(dateTime.ToString(sourceDatePattern), y.DateTimeFormat.ShortDatePattern, y);
+                // time of day is kept.
+                return DateTime.ParseExact(dateTime.ToString(sourceDatePattern), y.DateTimeFormat.ShortDatePattern, y).Add(dateTime.TimeOfDay);
 			}
             return dateTime;
         }

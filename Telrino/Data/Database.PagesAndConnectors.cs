@@ -559,19 +559,19 @@ namespace Telrino.Data
 
             return false;
         }
-        public bool GetPageForms(int pageId)
+        public DataSet GetPageForms(int pageId)
         {
             try
             {
                 SqlParameter[] param = {new SqlParameter("@PageID", pageId)};
-                return ExecuteCmd("GetPageForms", param, false);
+                return ExecuteCmdAndReturnDataSet("GetPageForms", param, false);
             }
             catch (Exception e)
             {
                 TelrinoLog.WriteException(e);
             }
 
-            return false;
+            return null;
         }
         /// <summary>
         /// Adds one form entry for a page. form, formName and submit describe the form, while

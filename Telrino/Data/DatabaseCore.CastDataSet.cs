@@ -40,9 +40,9 @@ namespace Telrino.Data {
                                         }
                                     }
                                     else if (propType == typeof(DateTime) && value.GetType() == typeof(DateTimeOffset)) {
-                                        // Keeps the local clock time and drops the offset, so the
-                                        // converted zone time stays the same.
-                                        castValue = ((DateTimeOffset)value).DateTime;
+                                        // The same instant as this machine's local time; the
+                                        // rows come unconverted, each with its own offset.
+                                        castValue = ((DateTimeOffset)value).LocalDateTime;
                                     }
                                     else {
                                         castValue = value;

@@ -104,13 +104,15 @@ namespace Telrino.Data {
 
         public void Commit() {
             if (currentTransaction != null) {
+                SqlTransaction transaction = currentTransaction;
                 SqlConnection connection = currentTransaction.Connection;
                 try {
                     currentTransaction.Commit();
                 }
                 catch (Exception ex) {
                     // With throwException set, ThrowAndLogException calls Rollback, which finds
-                    // the transaction still set because the finally below has not run yet.
+                    // the transaction still set because the finally below has not run yet, and
+                    // clears it.
                     this.ThrowAndLogException(ex, true, sqlCommand: null);
                 }
                 finally {
@@ -118,7 +120,7 @@ namespace Telrino.Data {
                         connection.Close();
                         connection.Dispose();
                     }
-                    currentTransaction.Dispose();
+                    transaction.Dispose();
                     currentTransaction = null;
                 }
                 
@@ -131,6 +133,7 @@ namespace Telrino.Data {
 
         public void Rollback(string savepointName) {
             if (currentTransaction != null) {
+                SqlTransaction transaction = currentTransaction;
                 SqlConnection connection = currentTransaction.Connection;
                 try {
                     // A null or empty name rolls back the whole transaction, which the finally
@@ -139,7 +142,10 @@ namespace Telrino.Data {
                         currentTransaction.Rollback(savepointName);
                     }
                     else {
-                        currentTransaction.Rollback();
+                        // Cleared first, so the Rollback that ThrowAndLogException calls after a
+                        // failure here does not try this transaction again.
+                        currentTransaction = null;
+                        transaction.Rollback();
                     }
                 }
                 catch (Exception ex) {
@@ -151,7 +157,7 @@ namespace Telrino.Data {
                             connection.Close();
                             connection.Dispose();
                         }
-                        currentTransaction.Dispose();
+                        transaction.Dispose();
                         currentTransaction = null;
                     }
                 }
@@ -419,6 +425,8 @@ namespace Telrino.Data {
                             sc.Add(val);
                         }
                     }
+                    // Converted dates are in the user's time zone, so the user is part of the key.
+                    sc.Add(this.Username);
                     methodCache = new MethodCache(this.Cache, this.CacheKey, spName, sc);
                     object obj = methodCache.Get();
                     if (obj != null) {
@@ -437,8 +445,7 @@ namespace Telrino.Data {
                 da.Fill(ds);
 
                 // The conversion happens before caching, so cached DataSets already hold values
-                // for this instance's user. The cache key holds no username, so instances sharing
-                // a cache key share the converted data.
+                // for this instance's user, whose name is part of the cache key.
                 if (convertDates) {
                     ds = this.ConvertToUsersTimezone(ds, true);
                 }

@@ -179,3 +179,19 @@ CREATE TABLE [Log Requests] (
     Stop datetimeoffset,
     Success bit
 );
+
+CREATE TABLE [Page Forms] (
+    ID integer PRIMARY KEY,
+    PageID int NOT NULL,
+    Form int,
+    FormName nvarchar(255),
+    Submit bit,
+    SubType nvarchar(100),
+    Name nvarchar(255),
+    Value nvarchar(4000)
+);
+
+CREATE TABLE [Localizations] (
+    ID integer PRIMARY KEY,
+    Culture nvarchar(20)
+);

@@ -69,10 +69,12 @@ namespace Telrino.Tests
 
                 reread.SetAnyString("/configuration/custom/extra/item", "e", true);
                 reread.SetAnyString("/configuration/custom/other/@type", "t", true);
+                reread.SetAnyString("/configuration/custom/extra/at", "@home", true);
+                reread.SetAnyString("/configuration/custom/other/@query", "a=1&b=2", true);
                 reread.Save();
                 AppSettingsDocument created = AppSettingsDocument.Get(path);
-                Assert.Equal("e|t|new", created.GetAnyString("/configuration/custom/extra/item") + "|"
-                    + created.GetAnyString("/configuration/custom/other/@type") + "|" + created.GetAnyString("/configuration/custom/note"));
+                Assert.Equal("e|t|new|@home|a=1&b=2", string.Join("|", new[] { "extra/item", "other/@type", "note", "extra/at", "other/@query" }
+                    .Select(p => created.GetAnyString("/configuration/custom/" + p))));
             }
             finally
             {

@@ -98,7 +98,8 @@ namespace Telrino.Tests
         {
             string cs = StandIn.NewCatalog("main.sql");
             var context = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
-            var cached = new Database(cs, context, Guid.NewGuid().ToString());
+            string key = Guid.NewGuid().ToString();
+            var cached = new Database(cs, context, key);
             var plain = new Database(cs);
             int calls = StandIn.Server.Calls("GetTenant");
 
@@ -108,6 +109,29 @@ namespace Telrino.Tests
             plain.GetMaster();
             plain.GetMaster();
             Assert.Equal(calls + 3, StandIn.Server.Calls("GetTenant"));
+            // Another user's dates are in another time zone: not the first user's cached set.
+            new Database(cs, context, key) { Username = "zoned" }.GetMaster();
+            Assert.Equal(calls + 4, StandIn.Server.Calls("GetTenant"));
+        }
+
+        [Fact]
+        public void PageFormsAreAddedAndReadBack()
+        {
+            var db = new Database(StandIn.NewCatalog());
+            Assert.True(db.AddPageForm(4, 1, "Search", true, "text", "Reference", "PKG1"));
+            db.AddPageForm(4, 1, "Search", true, "check", "Voided", "1");
+            db.AddPageForm(5, 2, "Other", false, "text", "Name", "x");
+            Assert.Equal(new[] { "Search Reference=PKG1", "Search Voided=1" },
+                db.GetPageForms(4).Tables[0].Rows.Cast<DataRow>().Select(r => r["FormName"] + " " + r["Name"] + "=" + r["Value"]));
+        }
+
+        [Fact]
+        public void AUsersDateIsReadAgainInTheTargetCultureWithItsTimeOfDay()
+        {
+            string cs = StandIn.NewCatalog();
+            StandIn.Sql(cs, "INSERT INTO [Localizations] (ID, Culture) VALUES (1, 'en-GB'); INSERT INTO [Users] (UserName, LocalizationID) VALUES ('gb', 1)");
+            var db = new Database(cs) { Username = "gb" };
+            Assert.Equal(new DateTime(2016, 4, 3, 14, 30, 0), db.ConvertFromUserDateTime(new DateTime(2016, 3, 4, 14, 30, 0)));
         }
 
         [Fact]

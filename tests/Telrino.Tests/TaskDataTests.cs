@@ -30,6 +30,11 @@ namespace Telrino.Tests
             db.CheckOut(first.ID);
             Assert.True(db.CheckIn(60, new Server { HostName = "app2", ProductVersion = "5.2" }).Scheduler);
             Assert.Equal(new[] { "app2" }, db.GetServers().Select(s => s.HostName));
+
+            // A check-in time kept with its offset is the same instant.
+            StandIn.Sql(db.ConnectionString, "DROP TABLE [Servers]; CREATE TABLE [Servers] (ID integer PRIMARY KEY, HostName nvarchar(255), LastCheckIn datetimeoffset); " +
+                "INSERT INTO [Servers] (HostName, LastCheckIn) VALUES ('app3', @p0)", new DateTimeOffset(2016, 7, 1, 10, 0, 0, TimeSpan.FromHours(2)));
+            Assert.Equal(new DateTime(2016, 7, 1, 8, 0, 0), db.GetServers().Single().LastCheckIn.ToUniversalTime());
         }
 
         [Fact]
@@ -87,6 +92,16 @@ namespace Telrino.Tests
             db.Rollback();
             Assert.Equal(new[] { 1, 3 }, db.GetTaskAllocations().Select(a => a.TenantID));
             Assert.Equal(new int?[] { null, null }, db.GetTaskAllocations().Select(a => a.ServerID));
+
+            // A commit on a lost connection fails once, as a DatabaseException.
+            using (var server = new SqlServerStandIn.TdsServer(StandIn.DataDir))
+            {
+                server.Start();
+                var lost = new Database("Data Source=127.0.0.1," + server.Port + ";Initial Catalog=Lost;User ID=sa;Password=standin;Pooling=false");
+                lost.BeginTransaction();
+                server.Stop();
+                Assert.Throws<DatabaseException>(() => lost.Commit());
+            }
         }
 
         [Fact]
